@@ -47,7 +47,7 @@ public class bullet : MonoBehaviour
     //回收协程
     private Coroutine recycleCoroutine;
     //初始化子弹
-    public void initBullet(string Ke,bool IS,int At,float FS,float An,int In,gameControl GC,bool cc,float hpD,bool cT, GameObject fa,float dT,float aAP)
+    public void initBullet(string Ke,bool IS,int At,float FS,float An,int In,gameControl GC,bool cc,float hpD,bool cT, GameObject fa,float dT = 0,float aAP = 0)
     {
         transform.localScale = new Vector3(1f,1f,1f);
         transform.DOKill();

@@ -53,10 +53,10 @@ public class planeControl : MonoBehaviour
                     {
                         if (activeState[i] && gc.planeHuai[i][0] != -1)
                         {
-                            shotOnce(i, gc.cannonScale[i], gc.isBlock[i], gc.canCross[i], gc.hpMaxDamage[i], false, gc.continueNum[i], gc.doubleNum[i], gc.lrExtraNum[i], gc.attackAddPiu[i]);
+                            shotOnce(i, gc.cannonScale[i], gc.isBlock[i], gc.canCross[i], gc.hpMaxDamage[i], false, gc.continueNum[i], gc.doubleNum[i], gc.lrExtraNum[i], attackAddPiu: gc.attackAddPiu[i]);
                             for (int j = 0; j < gc.canTrack[i]; j++)
                             {
-                                shotOnce(i, gc.cannonScale[i], gc.isBlock[i], gc.canCross[i], gc.hpMaxDamage[i], true, gc.continueNum[i], gc.doubleNum[i], gc.lrExtraNum[i], gc.attackAddPiu[i]);
+                                shotOnce(i, gc.cannonScale[i], gc.isBlock[i], gc.canCross[i], gc.hpMaxDamage[i], true, gc.continueNum[i], gc.doubleNum[i], gc.lrExtraNum[i], attackAddPiu: gc.attackAddPiu[i]);
                             }
                         }
                     }

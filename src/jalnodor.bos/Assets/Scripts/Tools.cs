@@ -608,7 +608,7 @@ public class Tools : MonoBehaviour
         }
     }
 
-    public bullet getABullet(string key, bool isSelf, int attack, float flySpeed, float angle, bool canCross, float hpMaxDamage, bool canTrack, GameObject father, float dizzyTime, float attackAddPiu)
+    public bullet getABullet(string key, bool isSelf, int attack, float flySpeed, float angle, bool canCross, float hpMaxDamage, bool canTrack, GameObject father, float dizzyTime, float attackAddPiu = 0)
     {
         bool isNew = false;
         GameObject go = bulletPool[key][0];
