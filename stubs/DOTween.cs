@@ -80,6 +80,11 @@ namespace DG.Tweening
             return Add(new Sequence());
         }
 
+        public static void KillAll()
+        {
+            running.Clear();
+        }
+
         internal static T Add<T>(T t) where T : Tween
         {
             running.Add(t);
