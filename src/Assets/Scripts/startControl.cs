@@ -31,10 +31,9 @@ public class startControl : MonoBehaviour
         endlessHigh = ES3.Load<int>("endlessHigh", 0);
         guideStep = ES3.Load<int>("guideStep", 0);
         meat = ES3.Load<int>("meat", 0);
-        mission = ES3.Load<List<int[]>>("mission", null);
-        if (mission == null)
+        mission = ES3.Load("mission", new List<int[]>());
+        if (mission.Count == 0)
         {
-            mission = new List<int[]>();
             foreach (missionMeta m in tools.missionConfig.Values)
             {
                 mission.Add(new int[3] { m.effect[0], m.effect[1], 0 });
