@@ -91,18 +91,20 @@ namespace UnityEngine
             parentTransform?.children.Add(this);
         }
 
+        // As Unity's: each child of a matching name is tried in turn, so "ask/yes" reaches past an earlier "ask".
         public Transform Find(string path)
         {
-            Transform t = this;
-            foreach (string part in path.Split('/'))
+            int slash = path.IndexOf('/');
+            string part = slash < 0 ? path : path.Substring(0, slash);
+            foreach (Transform c in children)
             {
-                t = t.children.Find(c => c.name == part && !c.gameObject.destroyed);
-                if (t == null)
+                Transform t = c.name == part && !c.gameObject.destroyed ? (slash < 0 ? c : c.Find(path.Substring(slash + 1))) : null;
+                if (t != null)
                 {
-                    return null;
+                    return t;
                 }
             }
-            return t;
+            return null;
         }
     }
 
