@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A saved map run with a known state, continued from the start screen and flown to the fight at
+// map point 1, so that its shop is open. Each (key, value) given replaces the default of that key.
+static class Run
+{
+    public static void Shop(params (string key, object value)[] state)
+    {
+        var all = new List<(string key, object value)>
+        {
+            ("stepNumHigh", 6), ("haveSaveData", 0), ("coinNum", 10), ("saveStepNum", 0), ("level", 1), ("expNow", 0),
+            ("universeNum", 1), ("planeBloodNow", 100), ("planeBloodMax", 100), ("enemyBossHandPool", new[] { 0 }),
+            ("enemyBossPassivePool", new[] { 13 }), ("eventPool", new[] { 0 }), ("wingPainting", new[] { -1, -1 }),
+            ("enemyHandBossIndex", 0), ("enemyPassiveBossIndex", 0), ("eventIndex", 0), ("allPointNum", 3),
+            ("mapMessage", new[] { new[] { 0, -550, -1 }, new[] { 0, 0, 2 }, new[] { 0, 550, 0 } }),
+            ("mapConnect", new[] { new[] { 1 }, new[] { 2 } }), ("mapPlanePosition", 0), ("universeStepNum", 0),
+            ("planeHuai", Slots(6)), ("restHuai", Slots(5)), ("shopHuai", new[] { 0, 0, 0, 0, 0 }), ("wingEffect", new int[0][]),
+            ("ticket", new int[0][]), ("haveAdsReborn", false), ("lockShopState", false), ("mapPointInteractable", new[] { true, true, true }),
+            ("growStep", 0), ("commonGroupEnemyNum", 3), ("planeSide", new int[6][]), ("restSide", new int[5][]),
+        };
+        all.AddRange(state);
+        Play.StartPastGuide(() => all.ForEach(kv => ES3.Save(kv.key, kv.value, new ES3Settings())));
+        Play.Click("start/map");
+        Play.Click("game/map/points/mapPoint1");
+        Play.Wait(2.6f);
+        Assert.True(Play.Active("game/business"));
+    }
+
+    // n slots; each number given is a huai as id * 10 + stars, -1 an empty slot.
+    public static int[][] Slots(int n, params int[] huai) =>
+        Enumerable.Range(0, n).Select(i => i < huai.Length && huai[i] != -1 ? new[] { huai[i] / 10, huai[i] % 10 } : new[] { -1, -1 }).ToArray();
+
+    public static int[] Codes(int[][] slots) => slots.Select(s => s[0] == -1 ? -1 : s[0] * 10 + s[1]).ToArray();
+
+    // A tap on the i-th child of the object at path (clones share their prefab's name), or on its child at sub.
+    public static void Tap(string path, int i, string sub = null)
+    {
+        Transform t = Play.Find(path).transform.GetChild(i);
+        Assert.True(World.Click((sub == null ? t : t.Find(sub)).gameObject), "click not taken: " + path + " " + i);
+    }
+
+    // The dialog of Tools.setADialog, the last object under the root.
+    public static void Answer(string button) => Tap("", World.root.transform.childCount - 1, button);
+}
+
+public class ShopTests
+{
+    [Fact]
+    public void BuyingPaysThePriceAndThreeAlikeMakeATwoStar()
+    {
+        Run.Shop(("shopHuai", new[] { 0, 0, 0, 4, 8 }));
+
+        Play.Click("game/business/shop0");
+        Assert.Equal("9", Play.Text("game/data/coin"));
+        Assert.False(Play.Active("game/business/shop0"));
+        Assert.Equal(new[] { 1, -1, -1, -1, -1 }, Run.Codes(Play.Game.restHuai));
+        Play.Click("game/business/shop1");
+        Play.Click("game/business/shop2");
+        Play.Wait(0.3f);
+
+        Assert.Equal(new[] { -1, -1, 2, -1, -1 }, Run.Codes(Play.Game.restHuai));
+        Assert.True(Play.Active("game/business/rest2/head/star2"));
+        Assert.False(Play.Active("game/business/rest0/head/face"));
+        Assert.Equal("7", Play.Text("game/data/coin"));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void RenewingTheShopCostsTwoCoinsAndDrawsByLevel()
+    {
+        Run.Shop(("shopHuai", new[] { 4, 5, 8, 11, 15 }), ("coinNum", 3));
+
+        Play.Click("game/business/renew");
+
+        Assert.Equal("1", Play.Text("game/data/coin"));
+        Assert.All(Play.Game.shopHuai, id => Assert.Equal(0, Tools.tools.huaiConfig[id].quality));
+        Assert.Equal(Tools.tools.getLocalString(Tools.tools.huaiConfig[Play.Game.shopHuai[4]].huaiName), Play.Text("game/business/shop4/name"));
+        Assert.Equal("1", Play.Text("game/business/shop4/price"));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void BuyingExpRaisesTheLevel()
+    {
+        Run.Shop();
+        Assert.Equal("LV1(1/2)", Play.Text("game/data/level"));
+
+        Play.Click("game/business/buyExp");
+
+        Assert.Equal("6", Play.Text("game/data/coin"));
+        Assert.Equal("LV2(3/4)", Play.Text("game/data/level"));
+        Assert.Equal(2, Play.Game.level);
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void ALockedShopIsKeptWhenTheRunGoesBackToTheMap()
+    {
+        Run.Shop(("shopHuai", new[] { 4, 5, 8, 11, 15 }), ("ticket", new[] { new[] { 8, 1 } }));
+
+        Play.Click("game/business/lock");
+        Assert.True(Play.Active("game/business/lock/on"));
+        Assert.False(Play.Active("game/business/lock/off"));
+        Play.Click("game/business/ticketBag");
+        Run.Tap("game/ticket/scroll/view/content", 0, "use");
+        Play.Wait(1.5f);
+
+        Assert.True(Play.Active("game/map"));
+        Assert.True(Play.Game.lockShopState);
+        Assert.Equal(new[] { 4, 5, 8, 11, 15 }, Play.Game.shopHuai);
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void TheLevelAskShowsTheShopOddsOfEachLevel()
+    {
+        Run.Shop();
+
+        Play.Click("game/business/levelAsk");
+
+        Assert.True(Play.Active("ask"));
+        string[] lines = Play.Text("ask/des").Split('\n');
+        Assert.Equal(new[] { Tools.tools.getLocalString("levelAsk"), "LV1:100%/0%/0%/0%" }, lines.Take(2));
+        Assert.Equal("LV6:30%/30%/30%/10%", lines[6]);
+        Play.NoErrors();
+    }
+}
