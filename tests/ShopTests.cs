@@ -128,3 +128,62 @@ public class ShopTests
         Play.NoErrors();
     }
 }
+
+public class ArrangeTests
+{
+    [Fact]
+    public void DraggingMovesAHuaiOntoThePlaneAndTheGarbageSellsOne()
+    {
+        Run.Shop(("restHuai", Run.Slots(5, 1, 42)));
+
+        Play.Drag("game/business/rest0/head", 260, 660);
+        Assert.Equal(new[] { 1, -1, -1, -1, -1, -1 }, Run.Codes(Play.Game.planeHuai));
+        Assert.Equal(new[] { -1, 42, -1, -1, -1 }, Run.Codes(Play.Game.restHuai));
+        Assert.True(Play.Active("game/business/plane0/head/face"));
+        Assert.Equal(100, Play.Game.faceYoke[0][0]);
+
+        Play.Drag("game/business/rest1/head", 360, 1020);
+        Assert.Equal("+4", Play.Text("game/business/garbage"));
+        Assert.False(Play.Active("game/business/garbage"));
+        Assert.Equal(new[] { -1, -1, -1, -1, -1 }, Run.Codes(Play.Game.restHuai));
+        Assert.Equal("14", Play.Text("game/data/coin"));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void TappingAnAttachedHuaiChoosesTheSideItFeeds()
+    {
+        Run.Shop(("planeHuai", Run.Slots(6, 51)));
+        Assert.Equal(new[] { 5 }, Play.Game.planeSide[0]);
+
+        Play.Down("game/business/plane0/head");
+        Play.Up("game/business/plane0/head");
+        Assert.True(Play.Active("game/chooseSide"));
+        Assert.False(Play.Active("game/chooseSide/side0"));
+        Assert.True(Play.Active("game/chooseSide/side8"));
+        Play.Click("game/chooseSide/side8");
+
+        Assert.False(Play.Active("game/chooseSide"));
+        Assert.Equal(new[] { 2 }, Play.Game.planeSide[0]);
+        Assert.True(Play.Active("game/business/plane0/head/sidepoint2"));
+        Assert.False(Play.Active("game/business/plane0/head/sidepoint5"));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void ALongPressShowsTheHuaiMessage()
+    {
+        Run.Shop(("restHuai", Run.Slots(5, 21)));
+
+        Play.Down("game/business/rest0/head");
+        Play.Wait(0.3f);
+        Assert.True(Play.Active("game/huaiMessage"));
+        Assert.Equal(Tools.tools.getLocalString("huaiName2"), Play.Text("game/huaiMessage/name"));
+        Assert.Equal(Tools.tools.getLocalString("face102"), Play.Text("game/huaiMessage/face"));
+        Assert.Equal("<b>20</b>/<color=#9f9f9f>40</color>/<color=#9f9f9f>80</color>", Play.Text("game/huaiMessage/atk"));
+        Play.Up("game/business/rest0/head");
+
+        Assert.False(Play.Active("game/huaiMessage"));
+        Play.NoErrors();
+    }
+}
