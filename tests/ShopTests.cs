@@ -187,3 +187,62 @@ public class ArrangeTests
         Play.NoErrors();
     }
 }
+
+public class ShopRuleTests
+{
+    [Fact]
+    public void ChangeCoinPaysOnlyWhatThereIsGainsAndTakesDownToZero()
+    {
+        Play.NewRun();
+        gameControl g = Play.Game;
+
+        Assert.False(g.changeCoin(0, 2));
+        Assert.Equal(1, g.coinNum);
+        Assert.Equal(Tools.tools.getLocalString("noMoney"), Play.Text("smallTips/text"));
+        Assert.True(g.changeCoin(0, 1));
+        Assert.Equal("0", Play.Text("game/data/coin"));
+        g.changeCoin(1, 7);
+        Assert.Equal("7", Play.Text("game/data/coin"));
+        g.changeCoin(2, 3);
+        Assert.Equal(4, g.coinNum);
+        g.changeCoin(2, 9);
+        Assert.Equal("0", Play.Text("game/data/coin"));
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void ChangeExpLevelsUpThroughEachStepAndStopsAtSix()
+    {
+        Run.Shop();
+        gameControl g = Play.Game;
+
+        g.changeExp(5);
+        Assert.Equal("LV3(0/8)", Play.Text("game/data/level"));
+        g.changeExp(100);
+        Assert.Equal(6, g.level);
+        Assert.Equal("LV6(MAX)", Play.Text("game/data/level"));
+        Play.Click("game/business/buyExp");
+        Assert.Equal(6, g.level);
+        Assert.Equal("10", Play.Text("game/data/coin"));
+        Assert.Equal(Tools.tools.getLocalString("maxLevel"), Play.Text("smallTips/text"));
+        Play.NoErrors();
+    }
+
+    // Buying huai 0 (1 coin) from shop0; slots as id * 10 + stars.
+    [Theory]
+    [InlineData(new[] { 2, 2, 1, 1 }, new int[0], new[] { -1, -1, -1, -1, 3 }, new[] { -1, -1, -1, -1, -1, -1 })]
+    [InlineData(new[] { 1, 11, 21, 31, 41 }, new[] { -1, 1 }, new[] { -1, 11, 21, 31, 41 }, new[] { -1, 2, -1, -1, -1, -1 })]
+    [InlineData(new[] { 2, 2 }, new int[0], new[] { 2, 2, 1, -1, -1 }, new[] { -1, -1, -1, -1, -1, -1 })]
+    public void CombineHuaiMakesTwoAndThreeStarsFromThreeAlike(int[] rest, int[] plane, int[] restAfter, int[] planeAfter)
+    {
+        Run.Shop(("restHuai", Run.Slots(5, rest)), ("planeHuai", Run.Slots(6, plane)));
+
+        Play.Click("game/business/shop0");
+        Play.Wait(0.6f);
+
+        Assert.Equal(restAfter, Run.Codes(Play.Game.restHuai));
+        Assert.Equal(planeAfter, Run.Codes(Play.Game.planeHuai));
+        Assert.Equal("9", Play.Text("game/data/coin"));
+        Play.NoErrors();
+    }
+}
