@@ -341,6 +341,8 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
                             {
                                 //出售头
                                 initHead(-1, type, -1, index, gc);
+                                gc.renewPRData();
+                                gc.checkYoke();
                                 gc.changeCoin(1, price);
                                 gc.closeOriSale();
                                 gc.changeTicket(0, 4);
