@@ -109,6 +109,8 @@ public class ShopTests
         Play.Wait(1.5f);
 
         Assert.True(Play.Active("game/map"));
+        Assert.False(Play.Active("game/business"));
+        Assert.Empty(Play.Game.ticket);
         Assert.True(Play.Game.lockShopState);
         Assert.Equal(new[] { 4, 5, 8, 11, 15 }, Play.Game.shopHuai);
         Play.NoErrors();
