@@ -62,5 +62,6 @@ public class YokeTests
         Play.StartPastGuide();
 
         Assert.Equal(new[] { num, effect, cd }, Tools.tools.getYokeDes(id, level, allLight));
+        Play.NoErrors();
     }
 }
