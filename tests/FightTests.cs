@@ -1,0 +1,162 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A saved run in map mode, continued from the start screen: the plane at the start of a two-point map
+// whose second point is a fight of kind (0 boss, 1 elite, 2 monster) against captain; huai at 1 star on the plane.
+// more saves further keys over these; the run goes to the fight and stops at its enemy message.
+static class SavedRun
+{
+    public static void Fight(int kind, int captain, int[] huai, Action more = null)
+    {
+        Play.StartPastGuide(() =>
+        {
+            ES3Settings s = new ES3Settings();
+            int[][] none = new int[5][];
+            ES3.Save("haveSaveData", 0, s);
+            foreach (string key in new[] { "coinNum", "saveStepNum", "expNow", "enemyHandBossIndex", "enemyPassiveBossIndex", "eventIndex", "mapPlanePosition", "universeStepNum", "growStep" })
+            {
+                ES3.Save(key, 0, s);
+            }
+            ES3.Save("level", huai.Length, s);
+            ES3.Save("universeNum", 1, s);
+            ES3.Save("planeBloodNow", 200, s);
+            ES3.Save("planeBloodMax", 200, s);
+            ES3.Save("enemyBossHandPool", new[] { captain }, s);
+            ES3.Save("enemyBossPassivePool", new[] { captain }, s);
+            ES3.Save("eventPool", new[] { 0 }, s);
+            ES3.Save("wingPainting", new[] { -1, -1 }, s);
+            ES3.Save("allPointNum", 2, s);
+            ES3.Save("mapMessage", new[] { new[] { 0, -550, -1 }, new[] { 0, 550, kind } }, s);
+            ES3.Save("mapConnect", new[] { new[] { 1 } }, s);
+            ES3.Save("planeHuai", Enumerable.Range(0, 6).Select(i => new[] { i < huai.Length ? huai[i] : -1, 1 }).ToArray(), s);
+            ES3.Save("restHuai", Enumerable.Range(0, 5).Select(i => new[] { -1, -1 }).ToArray(), s);
+            ES3.Save("shopHuai", new[] { -1, -1, -1, -1, -1 }, s);
+            ES3.Save("wingEffect", new int[0][], s);
+            ES3.Save("ticket", new int[0][], s);
+            ES3.Save("haveAdsReborn", false, s);
+            ES3.Save("lockShopState", false, s);
+            ES3.Save("mapPointInteractable", new[] { true, true }, s);
+            ES3.Save("commonGroupEnemyNum", 3, s);
+            ES3.Save("planeSide", new int[6][], s);
+            ES3.Save("restSide", none, s);
+            more?.Invoke();
+        });
+        Play.Click("start/map");
+        Play.Click("game/map/points/mapPoint1");
+        Play.Wait(2);
+        Play.Click("game/business/next");
+        Play.Wait(2);
+    }
+}
+
+public class FightTests
+{
+    [Fact]
+    public void FightFromTheShopIsWonAndReturnsToTheMapWithItsReward()
+    {
+        SavedRun.Fight(2, 12, new[] { 0, 10, 1, 2, 16 });
+
+        Assert.True(Play.Active("game/enemyMessage"));
+        Assert.Equal("生命：1200", Play.Text("game/enemyMessage/blood"));
+        Assert.Equal(0, Time.timeScale);
+        Play.Click("game/enemyMessage/close");
+        Play.Drag("game/fight/plane", 360, 400);
+        Assert.Equal(new Vector3(360, 400, 0), Play.Find("game/fight/plane").transform.position);
+        Play.Click("game/fight/skill0");
+        Assert.True(Play.Game.selfHideState);
+        Play.Wait(1);
+        Assert.Contains(Play.Find("game/fight/selfBullets").transform.Cast<Transform>(), b => b.gameObject.activeSelf);
+        Play.Wait(8);
+        Assert.Contains(true, Play.Game.randomCommonEnemyActive);
+        Play.Wait(30);
+        Assert.True(Play.Active("game/map"));
+        Assert.False(Play.Active("game/fight"));
+        Assert.Equal("2", Play.Text("game/reward/back/father/rewardCoin/num"));
+        Play.Click("game/reward");
+        Assert.Equal(2, Play.Saved<int>("coinNum"));
+        Play.NoErrors();
+    }
+
+    // Bullets hit while the enemy message holds time still: nothing moves, triggers still run.
+    static bullet Shoot(bool self, int attack, Vector3 at, bool cross = false, float hpMax = 0)
+    {
+        gameControl gc = Play.Game;
+        bullet b = gc.tools.getABullet(self ? "bullet1" : "bullet3", self, attack, 0, 0, cross, hpMax, false, self ? gc.gameObject : gc.bossPlane.gameObject, 0);
+        b.transform.position = at;
+        Play.Wait(0.04f);
+        return b;
+    }
+
+    [Fact]
+    public void BulletsHitEnemiesBlocksAndThePlane()
+    {
+        SavedRun.Fight(2, 12, new[] { 0 }, () => ES3.Save("haveAdsReborn", true, new ES3Settings()));
+        gameControl gc = Play.Game;
+        enemyControl boss = gc.bossPlane;
+        Vector3 plane = gc.fightPlane.transform.position;
+
+        Assert.False(Shoot(true, 100, boss.transform.position).activeState);
+        Assert.Equal(1100, boss.bloodNow);
+        Assert.True(Shoot(true, 100, boss.transform.position, true, 0.1f).activeState);
+        Assert.Equal(880, boss.bloodNow);
+        longBullet lb = gc.tools.setAObject(gc.tools.loadPrefab("bullet/longBullet"), gc.bossGroup, Vector2.zero).GetComponent<longBullet>();
+        lb.initLongBullet(true, gc, 80, 1, gc.gameObject);
+        lb.transform.position = boss.transform.position;
+        Play.Wait(0.04f);
+        Assert.Equal(800, boss.bloodNow);
+        gc.shotAHe(100, 1);
+        Play.Wait(0.04f);
+        Assert.Equal(700, boss.bloodNow);
+
+        Shoot(false, 30, plane);
+        Assert.Equal(170, gc.planeBloodNow);
+        Assert.Equal("170/200", Play.Text("game/data/blood/num"));
+        block bk = Shoot(true, 0, new Vector3(100, 640, 0)).transform.Find("block").GetComponent<block>();
+        bk.initBlock(true, 15, gc);
+        Shoot(false, 10, bk.transform.position);
+        Assert.Equal(5, bk.blood);
+        Shoot(false, 10, bk.transform.position);
+        Assert.True(bk == null);
+        Assert.Equal(170, gc.planeBloodNow);
+
+        Shoot(false, 500, plane);
+        Assert.Equal(0, gc.planeBloodNow);
+        Assert.False(gc.fightState);
+        Assert.Equal(-1, Play.Saved<int>("haveSaveData"));
+        Play.NoErrors();
+    }
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void PiuSpendsAThirdOfTheManaBarForEachCost(int cost)
+    {
+        // huai 15 (effect 113) attached to the cannon beside it adds one to the cost
+        SavedRun.Fight(2, 12, cost == 1 ? new[] { 0 } : new[] { 15, 0, 0 }, () => ES3.Save("planeSide", new[] { new[] { 1, 0 }, null, null, null, null, null }, new ES3Settings()));
+        Play.Click("game/enemyMessage/close");
+        gameControl gc = Play.Game;
+        Transform bullets = Play.Find("game/fight/selfBullets").transform;
+
+        Play.Click("game/fight/piu");
+        Play.Wait(0.04f);
+        Assert.DoesNotContain(bullets.Cast<Transform>(), b => b.name == "piuBullet");
+        manaBall ball = gc.tools.getAManaBall(400 * cost);
+        ball.transform.position = gc.fightPlane.transform.position;
+        Play.Wait(0.04f);
+        Assert.Equal(400 * cost, gc.manaNow);
+        Assert.False(ball.gameObject.activeSelf);
+        Play.Click("game/fight/piu");
+        Play.Wait(0.04f);
+        Assert.Equal(67 * cost, gc.manaNow);
+        Assert.Equal(67 * cost / 999f, Play.Find("game/fight/piu").GetComponent<UnityEngine.UI.Image>().fillAmount, 4);
+        Assert.Contains(bullets.Cast<Transform>(), b => b.name == "piuBullet" && b.gameObject.activeSelf);
+        Assert.False(gc.changeMana(0, 999));
+        gc.changeMana(1, 5000);
+        Assert.Equal(999, gc.manaNow);
+        gc.changeMana(2, 5000);
+        Assert.Equal(0, gc.manaNow);
+        Play.NoErrors();
+    }
+}
