@@ -331,7 +331,7 @@ public class enemyControl : MonoBehaviour
 
     public void useSkill()
     {
-        var factor = gc.tools.enemyConfig[captainId[0]].effect[1];
+        float factor = gc.tools.enemyConfig[captainId[0]].effect[1];
         var ua = getAttack();
         showDialog(gc.tools.enemyConfig[captainId[0]].skillDialog);
         gc.shakeCamera(1, 10, 10);
