@@ -80,7 +80,7 @@ public class FightTests
     }
 
     // Bullets hit while the enemy message holds time still: nothing moves, triggers still run.
-    static bullet Shoot(bool self, int attack, Vector3 at, bool cross = false, float hpMax = 0)
+    internal static bullet Shoot(bool self, int attack, Vector3 at, bool cross = false, float hpMax = 0)
     {
         gameControl gc = Play.Game;
         bullet b = gc.tools.getABullet(self ? "bullet1" : "bullet3", self, attack, 0, 0, cross, hpMax, false, self ? gc.gameObject : gc.bossPlane.gameObject, 0);

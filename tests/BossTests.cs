@@ -1,0 +1,163 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BossTests
+{
+    // An elite led by captain alone, in endless mode (half the plane's damage) with blood to spare.
+    static enemyControl Elite(int captain)
+    {
+        SavedRun.Fight(1, captain, new[] { 0 }, () =>
+        {
+            ES3.Save("haveSaveData", 1, new ES3Settings());
+            ES3.Save("planeBloodNow", 5000, new ES3Settings());
+            ES3.Save("planeBloodMax", 5000, new ES3Settings());
+        });
+        return Play.Game.bossPlane;
+    }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(3)]
+    [InlineData(4)]
+    [InlineData(5)]
+    [InlineData(6)]
+    [InlineData(7)]
+    [InlineData(8)]
+    [InlineData(9)]
+    [InlineData(10)]
+    [InlineData(11)]
+    [InlineData(12)]
+    public void CaptainUsesItsSkillOnItsCooldown(int captain)
+    {
+        enemyControl boss = Elite(captain);
+        gameControl gc = Play.Game;
+        enemyMeta meta = gc.tools.enemyConfig[captain];
+        Play.Click("game/enemyMessage/close");
+        Play.Wait(meta.skillCD - 0.3f);
+        int blood = boss.bloodNow;
+        Assert.Single(gc.enemyBossNow);
+        Assert.Equal(0, gc.extraGroup.childCount);
+        Assert.NotEqual(gc.tools.getLocalString(meta.skillDialog), boss.selfDialogText.text);
+        Play.Wait(0.4f);
+        Assert.Equal(gc.tools.getLocalString(meta.skillDialog), boss.selfDialogText.text);
+        Assert.True(captain switch
+        {
+            0 => gc.enemyTimePauseState,
+            1 => boss.transform.Find("shinlatensei") != null,
+            2 => gc.extraGroup.childCount == 1,
+            3 => gc.cantControlState,
+            4 => gc.enemyBulletFather.Find("darkSlash") != null,
+            5 => boss.transform.Find("longBullet") != null,
+            6 => boss.bloodNow > blood,
+            7 => gc.extraGroup.childCount == 7,
+            8 => gc.enemyBossNow.Count == 2 && boss.transform.localScale.x == 0.5f,
+            10 => boss.hideState && boss.GetComponent<UnityEngine.UI.CanvasGroup>().alpha == 0,
+            11 => gc.sleepState,
+            12 => boss.attackChangeRatio == 0.2f,
+            _ => true,
+        });
+        Play.NoErrors();
+    }
+
+    // Damage dealt while the enemy message holds time still.
+    [Theory]
+    [InlineData(27)]
+    [InlineData(19)]
+    [InlineData(17)]
+    [InlineData(21)]
+    [InlineData(15)]
+    [InlineData(23)]
+    [InlineData(16)]
+    [InlineData(14)]
+    public void PassivesChangeHowDamageIsTaken(int captain)
+    {
+        enemyControl boss = Elite(captain);
+        gameControl gc = Play.Game;
+        Transform group = gc.bossGroup;
+        int max = boss.bloodMax;
+        enemyControl small = gc.randomCommonEnemyGroup[0][0];
+        small.initEnemy(null, gc, false, true);
+        switch (gc.tools.enemyConfig[captain].effect[0])
+        {
+            case 114:
+                boss.changeBlood(0, max / 2);
+                boss.changeBlood(0, 100);
+                Assert.Equal(max / 2 - 70, boss.bloodNow);
+                Assert.Equal(1.5f, boss.transform.localScale.x);
+                break;
+            case 106:
+                boss.changeBlood(0, max / 2);
+                enemyControl body = group.Find("wudilong").GetComponent<enemyControl>();
+                Assert.False(boss.gameObject.activeSelf);
+                Assert.Equal(max / 2, body.bloodNow);
+                Assert.True(body.wudiState);
+                break;
+            case 104:
+                boss.changeBlood(0, max);
+                enemyControl egg = group.Find("egg").GetComponent<enemyControl>();
+                Assert.False(boss.gameObject.activeSelf);
+                Assert.Equal(max * 3 / 10, egg.bloodMax);
+                Assert.True(gc.fightState);
+                egg.changeBlood(0, egg.bloodNow);
+                Assert.False(gc.fightState);
+                break;
+            case 108:
+                Assert.Equal(3, gc.enemyBossNow.Count);
+                Assert.All(gc.enemyBossNow, e => Assert.Equal(600, e.bloodNow));
+                gc.enemyBossNow[1].changeBlood(0, 600);
+                Assert.True(gc.fightState);
+                break;
+            case 102:
+                boss.changeBlood(0, 500);
+                small.changeBlood(0, small.bloodNow);
+                Assert.Equal(max - 500 + max / 20, boss.bloodNow);
+                Assert.Equal(0.05f, boss.attackChangeRatio);
+                Assert.Contains(gc.tools.manaBallPool, m => m.activeSelf);
+                break;
+            case 110:
+                small.changeBlood(0, small.bloodNow);
+                Assert.Equal(small.bloodMax / 2, small.bloodNow);
+                small.changeBlood(0, small.bloodNow);
+                Assert.False(small.fightState);
+                break;
+            case 103:
+                boss.changeBlood(0, 500);
+                FightTests.Shoot(false, 10, gc.fightPlane.transform.position);
+                Assert.Equal(5000 - 10 - 250, gc.planeBloodNow);
+                Assert.Equal(max - 500 + 250, boss.bloodNow);
+                break;
+            case 101:
+                boss.changeBlood(0, 500);
+                manaBall ball = gc.tools.getAManaBall(90);
+                Play.Wait(0.04f);
+                ball.transform.position = boss.transform.position;
+                Play.Wait(0.04f);
+                Assert.Equal(max - 500 + max / 10, boss.bloodNow);
+                Assert.Equal(0, gc.manaNow);
+                break;
+        }
+        Play.NoErrors();
+    }
+
+    [Fact]
+    public void LastBossOfTheThirdUniverseRaisesMissionsOfTheYokesOnThePlane()
+    {
+        // huai 0 and 13 make colour yoke 0 (mission 0's colour); their faces 100 and 103 make no face yoke
+        SavedRun.Fight(0, 20, new[] { 0, 13, 4, 6, 7 }, () =>
+        {
+            ES3.Save("universeNum", 3, new ES3Settings());
+            ES3.Save("planeBloodNow", 5000, new ES3Settings());
+            ES3.Save("planeBloodMax", 5000, new ES3Settings());
+        });
+        Play.Click("game/enemyMessage/close");
+        Play.Wait(40);
+
+        Assert.False(Play.Game.fightState);
+        Assert.Equal(new[] { 1, 0 }, Play.Home.mission.Select(m => m[2]));
+        Assert.Equal(new[] { 1, 0 }, Play.Saved<int[][]>("mission").Select(m => m[2]));
+        Play.NoErrors();
+    }
+}
