@@ -36,13 +36,17 @@ public class BossTests
         gameControl gc = Play.Game;
         enemyMeta meta = gc.tools.enemyConfig[captain];
         Play.Click("game/enemyMessage/close");
-        Play.Wait(meta.skillCD - 0.3f);
+        Play.Wait(meta.skillCD - 0.2f);
         int blood = boss.bloodNow;
         Assert.Single(gc.enemyBossNow);
         Assert.Equal(0, gc.extraGroup.childCount);
-        Assert.NotEqual(gc.tools.getLocalString(meta.skillDialog), boss.selfDialogText.text);
-        Play.Wait(0.4f);
-        Assert.Equal(gc.tools.getLocalString(meta.skillDialog), boss.selfDialogText.text);
+        int frames = 0;
+        while (boss.selfDialogText.text != gc.tools.getLocalString(meta.skillDialog) && frames < 9)
+        {
+            Play.Wait(0.03f);
+            frames++;
+        }
+        Assert.InRange(frames, 1, 8);
         Assert.True(captain switch
         {
             0 => gc.enemyTimePauseState,
@@ -54,15 +58,15 @@ public class BossTests
             6 => boss.bloodNow > blood,
             7 => gc.extraGroup.childCount == 7,
             8 => gc.enemyBossNow.Count == 2 && boss.transform.localScale.x == 0.5f,
+            9 => gc.fightNode.transform.Find("allEffect").GetComponent<allDamage>().eventType == 2,
             10 => boss.hideState && boss.GetComponent<UnityEngine.UI.CanvasGroup>().alpha == 0,
             11 => gc.sleepState,
-            12 => boss.attackChangeRatio == 0.2f,
-            _ => true,
+            _ => boss.attackChangeRatio == 0.2f,
         });
         Play.NoErrors();
     }
 
-    // Damage dealt while the enemy message holds time still.
+    // Passives 114, 106, 104, 108, 102, 110, 103, 101; damage dealt while the enemy message holds time still.
     [Theory]
     [InlineData(27)]
     [InlineData(19)]
@@ -146,7 +150,7 @@ public class BossTests
     public void LastBossOfTheThirdUniverseRaisesMissionsOfTheYokesOnThePlane()
     {
         // huai 0 and 13 make colour yoke 0 (mission 0's colour); their faces 100 and 103 make no face yoke
-        SavedRun.Fight(0, 20, new[] { 0, 13, 4, 6, 7 }, () =>
+        SavedRun.Fight(0, 20, new[] { 0, 13, 2, 6, 7 }, () =>
         {
             ES3.Save("universeNum", 3, new ES3Settings());
             ES3.Save("planeBloodNow", 5000, new ES3Settings());

@@ -56,6 +56,7 @@ public class FightTests
     [Fact]
     public void FightFromTheShopIsWonAndReturnsToTheMapWithItsReward()
     {
+        // huai 0 and 10 share face 100: skill 0 hides the plane
         SavedRun.Fight(2, 12, new[] { 0, 10, 1, 2, 16 });
 
         Assert.True(Play.Active("game/enemyMessage"));
@@ -67,7 +68,9 @@ public class FightTests
         Play.Click("game/fight/skill0");
         Assert.True(Play.Game.selfHideState);
         Play.Wait(1);
-        Assert.Contains(Play.Find("game/fight/selfBullets").transform.Cast<Transform>(), b => b.gameObject.activeSelf);
+        Transform[] shots = Play.Find("game/fight/selfBullets").transform.Cast<Transform>().Where(b => b.gameObject.activeSelf).ToArray();
+        Assert.Contains(shots, b => Math.Abs(b.position.x - 270) < 1);
+        Assert.Contains(shots, b => Math.Abs(b.position.x - 360) < 1);
         Play.Wait(8);
         Assert.Contains(true, Play.Game.randomCommonEnemyActive);
         Play.Wait(30);
