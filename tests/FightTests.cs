@@ -12,35 +12,11 @@ static class SavedRun
     {
         Play.StartPastGuide(() =>
         {
-            ES3Settings s = new ES3Settings();
-            int[][] none = new int[5][];
-            ES3.Save("haveSaveData", 0, s);
-            foreach (string key in new[] { "coinNum", "saveStepNum", "expNow", "enemyHandBossIndex", "enemyPassiveBossIndex", "eventIndex", "mapPlanePosition", "universeStepNum", "growStep" })
-            {
-                ES3.Save(key, 0, s);
-            }
-            ES3.Save("level", huai.Length, s);
-            ES3.Save("universeNum", 1, s);
-            ES3.Save("planeBloodNow", 200, s);
-            ES3.Save("planeBloodMax", 200, s);
-            ES3.Save("enemyBossHandPool", new[] { captain }, s);
-            ES3.Save("enemyBossPassivePool", new[] { captain }, s);
-            ES3.Save("eventPool", new[] { 0 }, s);
-            ES3.Save("wingPainting", new[] { -1, -1 }, s);
-            ES3.Save("allPointNum", 2, s);
-            ES3.Save("mapMessage", new[] { new[] { 0, -550, -1 }, new[] { 0, 550, kind } }, s);
-            ES3.Save("mapConnect", new[] { new[] { 1 } }, s);
-            ES3.Save("planeHuai", Enumerable.Range(0, 6).Select(i => new[] { i < huai.Length ? huai[i] : -1, 1 }).ToArray(), s);
-            ES3.Save("restHuai", Enumerable.Range(0, 5).Select(i => new[] { -1, -1 }).ToArray(), s);
-            ES3.Save("shopHuai", new[] { -1, -1, -1, -1, -1 }, s);
-            ES3.Save("wingEffect", new int[0][], s);
-            ES3.Save("ticket", new int[0][], s);
-            ES3.Save("haveAdsReborn", false, s);
-            ES3.Save("lockShopState", false, s);
-            ES3.Save("mapPointInteractable", new[] { true, true }, s);
-            ES3.Save("commonGroupEnemyNum", 3, s);
-            ES3.Save("planeSide", new int[6][], s);
-            ES3.Save("restSide", none, s);
+            Play.SaveRun(("coinNum", 0), ("level", huai.Length), ("planeBloodNow", 200), ("planeBloodMax", 200),
+                ("enemyBossHandPool", new[] { captain }), ("enemyBossPassivePool", new[] { captain }), ("allPointNum", 2),
+                ("mapMessage", new[] { new[] { 0, -550, -1 }, new[] { 0, 550, kind } }), ("mapConnect", new[] { new[] { 1 } }),
+                ("planeHuai", Enumerable.Range(0, 6).Select(i => new[] { i < huai.Length ? huai[i] : -1, 1 }).ToArray()),
+                ("shopHuai", new[] { -1, -1, -1, -1, -1 }), ("mapPointInteractable", new[] { true, true }));
             more?.Invoke();
         });
         Play.Click("start/map");

@@ -8,35 +8,11 @@ static class KnownRun
 {
     public static void Save(int gm)
     {
-        int[][] empty(int n) => Enumerable.Range(0, n).Select(i => new[] { -1, -1 }).ToArray();
-        Put("haveSaveData", gm);
-        foreach (string key in new[] { "saveStepNum", "expNow", "enemyHandBossIndex", "enemyPassiveBossIndex", "eventIndex", "mapPlanePosition", "universeStepNum", "growStep" })
-        {
-            Put(key, 0);
-        }
-        Put("coinNum", 10);
-        Put("level", 1);
-        Put("universeNum", 1);
-        Put("planeBloodNow", 50);
-        Put("planeBloodMax", 100);
-        Put("enemyBossHandPool", Enumerable.Range(0, 13).ToList());
-        Put("enemyBossPassivePool", Enumerable.Range(13, 15).ToList());
-        Put("eventPool", new List<int> { 0, 1, 2, 3, 4 });
-        Put("wingPainting", new[] { -1, -1 });
-        Put("allPointNum", 5);
-        Put("mapMessage", new List<int[]> { new[] { 0, -550, -1 }, new[] { -200, -200, 2 }, new[] { 0, -200, 3 }, new[] { 200, -200, 4 }, new[] { 0, 550, 0 } });
-        Put("mapConnect", new List<int[]> { new[] { 1, 2, 3 }, new[] { 4 }, new[] { 4 }, new[] { 4 } });
-        Put("mapPointInteractable", new[] { true, true, true, true, true });
-        Put("planeHuai", empty(6));
-        Put("restHuai", empty(5));
-        Put("shopHuai", new[] { 0, 1, 2, -2, -2 });
-        Put("wingEffect", new List<int[]>());
-        Put("ticket", new List<int[]>());
-        Put("haveAdsReborn", false);
-        Put("lockShopState", false);
-        Put("commonGroupEnemyNum", 3);
-        Put("planeSide", new int[6][]);
-        Put("restSide", new int[5][]);
+        Play.SaveRun(("haveSaveData", gm), ("planeBloodNow", 50), ("enemyBossHandPool", Enumerable.Range(0, 13).ToList()),
+            ("enemyBossPassivePool", Enumerable.Range(13, 15).ToList()), ("eventPool", new List<int> { 0, 1, 2, 3, 4 }), ("allPointNum", 5),
+            ("mapMessage", new List<int[]> { new[] { 0, -550, -1 }, new[] { -200, -200, 2 }, new[] { 0, -200, 3 }, new[] { 200, -200, 4 }, new[] { 0, 550, 0 } }),
+            ("mapConnect", new List<int[]> { new[] { 1, 2, 3 }, new[] { 4 }, new[] { 4 }, new[] { 4 } }),
+            ("mapPointInteractable", new[] { true, true, true, true, true }), ("shopHuai", new[] { 0, 1, 2, -2, -2 }));
     }
 
     // Continues the saved run from the start screen; more writes over the save first.

@@ -1,7 +1,9 @@
 // Test helper: each test loads host/scene.json into a new world with its own save folder,
 // and drives it with the host's input (click, down, up, drag, frames).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +36,32 @@ static class Play
         StartPastGuide();
         Click(gm == 0 ? "start/map" : "start/endless");
         Click("game/startAds/no");
+    }
+
+    // Saves a run in map mode: 10 coins, LV1, 100/100 hull, on a three-point map (start, a fight, the boss),
+    // nothing on the plane or in the rest slots; each (key, value) given replaces the default of that key.
+    public static void SaveRun(params (string key, object value)[] changes)
+    {
+        int[][] empty(int n) => Enumerable.Range(0, n).Select(i => new[] { -1, -1 }).ToArray();
+        var all = new Dictionary<string, object>
+        {
+            ["haveSaveData"] = 0, ["coinNum"] = 10, ["saveStepNum"] = 0, ["level"] = 1, ["expNow"] = 0, ["universeNum"] = 1,
+            ["planeBloodNow"] = 100, ["planeBloodMax"] = 100, ["enemyBossHandPool"] = new[] { 0 }, ["enemyBossPassivePool"] = new[] { 13 },
+            ["eventPool"] = new[] { 0 }, ["wingPainting"] = new[] { -1, -1 }, ["enemyHandBossIndex"] = 0, ["enemyPassiveBossIndex"] = 0,
+            ["eventIndex"] = 0, ["allPointNum"] = 3, ["mapMessage"] = new[] { new[] { 0, -550, -1 }, new[] { 0, 0, 2 }, new[] { 0, 550, 0 } },
+            ["mapConnect"] = new[] { new[] { 1 }, new[] { 2 } }, ["mapPlanePosition"] = 0, ["universeStepNum"] = 0, ["planeHuai"] = empty(6),
+            ["restHuai"] = empty(5), ["shopHuai"] = new[] { 0, 0, 0, 0, 0 }, ["wingEffect"] = new int[0][], ["ticket"] = new int[0][],
+            ["haveAdsReborn"] = false, ["lockShopState"] = false, ["mapPointInteractable"] = new[] { true, true, true }, ["growStep"] = 0,
+            ["commonGroupEnemyNum"] = 3, ["planeSide"] = new int[6][], ["restSide"] = new int[5][],
+        };
+        foreach ((string key, object value) in changes)
+        {
+            all[key] = value;
+        }
+        foreach (KeyValuePair<string, object> kv in all)
+        {
+            ES3.Save(kv.Key, kv.Value, new ES3Settings());
+        }
     }
 
     public static GameObject Find(string path)

@@ -9,20 +9,7 @@ static class Run
 {
     public static void Shop(params (string key, object value)[] state)
     {
-        var all = new List<(string key, object value)>
-        {
-            ("stepNumHigh", 6), ("haveSaveData", 0), ("coinNum", 10), ("saveStepNum", 0), ("level", 1), ("expNow", 0),
-            ("universeNum", 1), ("planeBloodNow", 100), ("planeBloodMax", 100), ("enemyBossHandPool", new[] { 0 }),
-            ("enemyBossPassivePool", new[] { 13 }), ("eventPool", new[] { 0 }), ("wingPainting", new[] { -1, -1 }),
-            ("enemyHandBossIndex", 0), ("enemyPassiveBossIndex", 0), ("eventIndex", 0), ("allPointNum", 3),
-            ("mapMessage", new[] { new[] { 0, -550, -1 }, new[] { 0, 0, 2 }, new[] { 0, 550, 0 } }),
-            ("mapConnect", new[] { new[] { 1 }, new[] { 2 } }), ("mapPlanePosition", 0), ("universeStepNum", 0),
-            ("planeHuai", Slots(6)), ("restHuai", Slots(5)), ("shopHuai", new[] { 0, 0, 0, 0, 0 }), ("wingEffect", new int[0][]),
-            ("ticket", new int[0][]), ("haveAdsReborn", false), ("lockShopState", false), ("mapPointInteractable", new[] { true, true, true }),
-            ("growStep", 0), ("commonGroupEnemyNum", 3), ("planeSide", new int[6][]), ("restSide", new int[5][]),
-        };
-        all.AddRange(state);
-        Play.StartPastGuide(() => all.ForEach(kv => ES3.Save(kv.key, kv.value, new ES3Settings())));
+        Play.StartPastGuide(() => Play.SaveRun(state.Prepend(("stepNumHigh", 6)).ToArray()));
         Play.Click("start/map");
         Play.Click("game/map/points/mapPoint1");
         Play.Wait(2.6f);
