@@ -31,6 +31,7 @@ public class block : MonoBehaviour
             tag = "enemyBlock";
         }
         activeState = true;
+        gameObject.SetActive(true);
     }
     void Update()
     {
@@ -51,7 +52,7 @@ public class block : MonoBehaviour
         if (blood == 0)
         {
             activeState = false;
-            Destroy(gameObject);
+            gameObject.SetActive(false);
         }
     }
 }

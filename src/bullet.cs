@@ -182,7 +182,7 @@ public class bullet : MonoBehaviour
                                 other.GetComponent<enemyControl>().dizzyState = false;
                             }
                         }
-                        StartCoroutine(DizzyCoroutine());
+                        gc.StartCoroutine(DizzyCoroutine());
                     }
                     if(attackAddPiu > 0)
                     {
@@ -243,7 +243,7 @@ public class bullet : MonoBehaviour
                                 gc.dizzyState = false;
                             }
                         }
-                        StartCoroutine(DizzyCoroutineSelf());
+                        gc.StartCoroutine(DizzyCoroutineSelf());
                     }
                 }
                 //碰到拦截块

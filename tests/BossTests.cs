@@ -66,8 +66,9 @@ public class BossTests
         Play.NoErrors();
     }
 
-    // Passives 114, 106, 104, 108, 102, 110, 103, 101; damage dealt while the enemy message holds time still.
+    // Passives 114, 106, 104, 108, 102, 110, 103, 101, 100; damage dealt while the enemy message holds time still.
     [Theory]
+    [InlineData(13)]
     [InlineData(27)]
     [InlineData(19)]
     [InlineData(17)]
@@ -141,6 +142,25 @@ public class BossTests
                 Play.Wait(0.04f);
                 Assert.Equal(max - 500 + max / 10, boss.bloodNow);
                 Assert.Equal(0, gc.manaNow);
+                break;
+            case 100:
+                // its bullet makes the plane dizzy, a dizzy piu bullet the boss; both wear off after their recycled bullets
+                bullet shot = gc.tools.getABullet("bullet3", false, 10, 0, 0, false, 0, false, boss.gameObject, boss.bulletDizzy);
+                shot.transform.position = gc.fightPlane.transform.position;
+                gc.tools.getABullet("bullet1", true, 10, 0, 0, false, 0, false, gc.gameObject, 1).transform.position = boss.transform.position;
+                Play.Wait(0.04f);
+                Assert.True(gc.dizzyState && boss.dizzyState);
+                Play.Click("game/enemyMessage/close");
+                Play.Wait(0.5f);
+                Assert.True(gc.dizzyState);
+                int frames = 0;
+                while ((gc.dizzyState || boss.dizzyState) && frames < 60)
+                {
+                    Play.Wait(0.03f);
+                    frames++;
+                }
+                Assert.False(gc.dizzyState);
+                Assert.False(boss.dizzyState);
                 break;
         }
         Play.NoErrors();

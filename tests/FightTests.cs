@@ -92,18 +92,28 @@ public class FightTests
         Shoot(false, 30, plane);
         Assert.Equal(170, gc.planeBloodNow);
         Assert.Equal("170/200", Play.Text("game/data/blood/num"));
-        block bk = Shoot(true, 0, new Vector3(100, 640, 0)).transform.Find("block").GetComponent<block>();
+        bullet carrier = Shoot(true, 0, new Vector3(100, 640, 0));
+        block bk = carrier.transform.Find("block").GetComponent<block>();
         bk.initBlock(true, 15, gc);
         Shoot(false, 10, bk.transform.position);
         Assert.Equal(5, bk.blood);
         Shoot(false, 10, bk.transform.position);
-        Assert.True(bk == null);
+        Assert.False(bk.gameObject.activeSelf);
         Assert.Equal(170, gc.planeBloodNow);
+        // the pooled bullet keeps its block for the next shot with a block ratio, as planeControl.shoot finds it
+        carrier.transform.Find("block").GetComponent<block>().initBlock(true, 15, gc);
+        Assert.True(bk.gameObject.activeSelf);
 
         Shoot(false, 500, plane);
         Assert.Equal(0, gc.planeBloodNow);
         Assert.False(gc.fightState);
         Assert.Equal(-1, Play.Saved<int>("haveSaveData"));
+        // a body of a group still flying rams the plane after the loss: nothing happens
+        gc.activeEnemyGroup();
+        enemyControl body = gc.randomCommonEnemyGroup[gc.randomCommonEnemyActive.IndexOf(true)][0];
+        body.transform.position = plane;
+        Play.Wait(0.04f);
+        Assert.Equal(body.bloodMax, body.bloodNow);
         Play.NoErrors();
     }
 

@@ -30,10 +30,10 @@ static class Play
         });
     }
 
-    // A new run in mode gm, the start-of-run ad declined.
-    public static void NewRun(int gm = 0)
+    // A new run in mode gm, the start-of-run ad declined; save, when given, writes over the save first.
+    public static void NewRun(int gm = 0, Action save = null)
     {
-        StartPastGuide();
+        StartPastGuide(save);
         Click(gm == 0 ? "start/map" : "start/endless");
         Click("game/startAds/no");
     }

@@ -11,8 +11,9 @@ public class RunTests
     [InlineData(1, "100/100")]
     public void NewRunShowsMapShopCoinsLevelHullAndTitle(int mode, string hull)
     {
-        Play.NewRun(mode);
+        Play.NewRun(mode, () => KnownRun.Put("stepNumHigh", 3));
         Assert.False(Play.Active("start"));
+        Assert.Equal(3, Play.Game.saveStepNum);
         Assert.False(Play.Active("game/startAds"));
         Assert.Equal(mode, Play.Game.gameMode);
         Assert.Equal(Play.Game.allPointNum, Play.Find("game/map/points").transform.childCount);
@@ -144,13 +145,14 @@ public class RunTests
         Assert.Equal(80, g.planeBloodNow);
 
         Assert.True(g.changeBlood(0, 1000));
+        Assert.False(g.changeBlood(0, 10)); // a second hit in the same frame does nothing
         Assert.Equal(0, g.planeBloodNow);
         Assert.Equal(0, Time.timeScale);
-        Assert.Contains(World.root.transform.Cast<Transform>(), t => t.Find("name")?.GetComponent<TMPro.TextMeshProUGUI>()?.text == Tools.tools.getLocalString("deadAds"));
+        Assert.Single(World.root.transform.Cast<Transform>(), t => t.Find("name")?.GetComponent<TMPro.TextMeshProUGUI>()?.text == Tools.tools.getLocalString("deadAds"));
         Assert.False(Play.Active("game/end"));
 
-        g.haveAdsReborn = true;
-        Assert.False(g.changeBlood(0, 10));
+        Play.Click("ask/no");
+        Assert.Equal(1, Time.timeScale);
         Assert.Equal(0, g.planeBloodNow);
         Assert.Equal(-1, Play.Saved<int>("haveSaveData"));
         Play.NoErrors();

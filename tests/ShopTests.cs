@@ -38,7 +38,10 @@ public class ShopTests
     [Fact]
     public void BuyingPaysThePriceAndThreeAlikeMakeATwoStar()
     {
-        Run.Shop(("shopHuai", new[] { 0, 0, 0, 4, 8 }));
+        Run.Shop(("shopHuai", new[] { 0, 0, 0, 4, 8 }), ("stepNumHigh", 2));
+        Play.Click("game/business/shop3"); // locked below step 3: sells nothing
+        Assert.Equal("10", Play.Text("game/data/coin"));
+        Assert.True(Play.Active("game/business/shop3"));
 
         Play.Click("game/business/shop0");
         Assert.Equal("9", Play.Text("game/data/coin"));
@@ -214,6 +217,14 @@ public class ShopRuleTests
         Assert.Equal(6, g.level);
         Assert.Equal("10", Play.Text("game/data/coin"));
         Assert.Equal(Tools.tools.getLocalString("maxLevel"), Play.Text("smallTips/text"));
+
+        // saved at LV6, the run is continued at LV6 with the rest of startGame done
+        g.saveBattleMessage();
+        World.Reset();
+        World.Load(System.IO.Path.Combine(System.AppContext.BaseDirectory, "scene.json"));
+        Play.Click("start/map");
+        Assert.Equal("LV6(MAX)", Play.Text("game/data/level"));
+        Assert.True(Play.Game.fightBgm.isPlaying);
         Play.NoErrors();
     }
 

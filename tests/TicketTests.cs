@@ -10,6 +10,7 @@ public class RewardTests
     {
         Run.Shop();
         gameControl g = Play.Game;
+        g.enemyTypeNow = 0; // a boss's rewards: the run goes on in the next universe
 
         g.showReward(new List<int[]> { new[] { 0, 5 }, new[] { 1, 2 }, new[] { 2, 3, 3 } });
         Assert.Equal("5", Play.Text("game/reward/back/father/rewardCoin/num"));
@@ -20,8 +21,11 @@ public class RewardTests
         Assert.Equal(2, g.wingEffect.Sum(e => e[1]));
         Assert.Equal(Tools.tools.getLocalString("ticketName3"), Play.Text("game/reward/back/father/rewardWingEffect/name"));
         Play.Click("game/reward");
+        Play.Wait(1.5f);
 
         Assert.False(Play.Active("game/reward"));
+        Assert.Equal(Tools.tools.getLocalString("title", new[] { "{0}" }, new[] { "2" }), Play.Text("game/data/title"));
+        Assert.Equal(2, Play.Saved<int>("universeNum"));
         Assert.Equal("2", Play.Text("game/business/ticketBag"));
         Assert.Equal(new[] { 3, 2 }, Play.Saved<int[][]>("ticket").Single());
         Assert.Equal(15, Play.Saved<int>("coinNum"));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -97,6 +98,7 @@ public class ToolsTests
         List<int> sorted = Tools.RandomSortList(new List<int> { 1, 2, 3, 4, 5 });
         sorted.Sort();
         Assert.Equal(new List<int> { 1, 2, 3, 4, 5 }, sorted);
+        Assert.Contains(Enumerable.Range(0, 50).Select(i => Tools.RandomSortList(new List<int> { 1, 2, 3, 4, 5 })), l => l[4] != 1);
 
         for (int i = 0; i < Colors.Length; i++)
         {

@@ -34,6 +34,22 @@ public class YokeTests
         Play.NoErrors();
     }
 
+    // huai 0 and 10 make face yoke 100 (skill0), 5 and 18 colour yoke 5: a second button for a hand skill, on its own cooldown.
+    [Fact]
+    public void ColourYokeFiveAddsASkillButtonThatComesOffItsCooldown()
+    {
+        SavedRun.Fight(2, 12, new[] { 0, 10, 5, 18 });
+        gameControl g = Play.Game;
+        Play.Click("game/enemyMessage/close");
+
+        Play.Click("game/fight/skill1");
+        Assert.Equal(10f, g.skillSch[1]);
+        Play.Wait(10.1f);
+        Assert.Equal(0f, g.skillSch[1]);
+        Assert.Equal(0f, Play.Find("game/fight/skill1/cdBar").GetComponent<UnityEngine.UI.Image>().fillAmount);
+        Play.NoErrors();
+    }
+
     // Plane slots as id * 10 + stars and the two wings' paint; the hand (face) and passive (colour) skills as [yoke, level] pairs.
     [Theory]
     [InlineData(new[] { 1 }, -1, -1, new int[0], new int[0])]

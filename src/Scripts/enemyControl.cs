@@ -665,7 +665,7 @@ public class enemyControl : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if (fightState && other.tag == "self" && !gc.selfHideState)
+        if (fightState && gc.fightState && other.tag == "self" && !gc.selfHideState)
         {
             if (isBoss)
             {

@@ -53,6 +53,7 @@ public class startControl : MonoBehaviour
     {
         tools.playAudio("click", false, sfxVolume);
         this.gameObject.SetActive(false);
+        stepNumNow = stepNumHigh;
         gc.startGame(gm);
     }
 

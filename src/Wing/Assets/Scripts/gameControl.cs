@@ -741,7 +741,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
         coinNumText.text = coinNum.ToString();
         renewShopPriceText.text = renewShopPrice.ToString();
-        levelText.text = "LV" + level + "(" + expNow + "/" + levelStep[level - 1] + ")";
+        levelText.text = "LV" + level + "(" + (level >= 6 ? "MAX" : expNow + "/" + levelStep[level - 1]) + ")";
 
         title.text = Tools.tools.getLocalString("title", new string[1] { "{0}" }, new string[1] { universeNum.ToString() });
 
@@ -1520,7 +1520,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                     }
                 }
 
-                for (int i=0;i< yokeHandSkill.Count; i++)
+                for (int i=0;i< fightSkillButton.Length; i++)
                 {
                     if (skillSch[i] > 0f)
                     {
@@ -3005,6 +3005,10 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
     public void buyAHuai(int index)
     {
         tools.playAudio("click", false, sc.sfxVolume);
+        if (shopHuai[index] == -2)
+        {
+            return;
+        }
         bool isMoved = false;
 
         for (int i = 0; i < 5; i++)
@@ -3221,6 +3225,10 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
         switch (type)
         {
             case 0:
+                if (planeBloodNow <= 0)
+                {
+                    return false;
+                }
                 num = (int)(num * (1- damageReduceRatio));
                 planeBloodNow -= num;
                 tools.playAudio("hit", false, sc.sfxVolume);
@@ -3462,6 +3470,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                             growStep+=4;
                             changeBlood(1, planeBloodMax);
                             createMap();
+                            title.text = Tools.tools.getLocalString("title", new string[1] { "{0}" }, new string[1] { universeNum.ToString() });
                             saveBattleMessage();
                         }, null);
                     }

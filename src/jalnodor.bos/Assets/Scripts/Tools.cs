@@ -167,7 +167,7 @@ public class Tools : MonoBehaviour
         List<T> newList = new List<T>();
         foreach (T item in ListT)
         {
-            newList.Insert(random.Next(newList.Count), item);
+            newList.Insert(random.Next(newList.Count + 1), item);
         }
         return newList;
     }
