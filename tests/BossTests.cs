@@ -146,6 +146,19 @@ public class BossTests
         Play.NoErrors();
     }
 
+    // Passive 105: one of the plane's skills (huai 0 and 10 share face 100, skill 0) is sealed for the fight.
+    [Fact]
+    public void CaptainSealsASkillButton()
+    {
+        SavedRun.Fight(1, 18, new[] { 0, 10 });
+        Play.Click("game/enemyMessage/close");
+
+        Assert.True(Play.Active("game/fight/skill0"));
+        Assert.False(World.Click(Play.Find("game/fight/skill0")), "click taken on a sealed skill");
+        Assert.False(Play.Game.selfHideState);
+        Play.NoErrors();
+    }
+
     [Fact]
     public void LastBossOfTheThirdUniverseRaisesMissionsOfTheYokesOnThePlane()
     {

@@ -145,8 +145,7 @@ public class ArrangeTests
         Run.Shop(("planeHuai", Run.Slots(6, 51)));
         Assert.Equal(new[] { 5 }, Play.Game.planeSide[0]);
 
-        Play.Down("game/business/plane0/head");
-        Play.Up("game/business/plane0/head");
+        Play.Click("game/business/plane0/head");
         Assert.True(Play.Active("game/chooseSide"));
         Assert.False(Play.Active("game/chooseSide/side0"));
         Assert.True(Play.Active("game/chooseSide/side8"));
