@@ -111,11 +111,11 @@ public class TicketTests
         Run.Shop(("ticket", new[] { new[] { 2, 1 }, new[] { 3, 1 } }), ("planeBloodNow", 50));
 
         Play.Click("game/business/ticketBag");
-        Run.Tap(List, 0, "use");
-        Assert.Equal("LV2(2/4)", Play.Text("game/data/level"));
-        Run.Tap(List, 0, "use");
-
+        Play.Click(List + "/rewardWingEffect#2/use");
         Assert.Equal("60/100", Play.Text("game/data/blood/num"));
+        Play.Click(List + "/rewardWingEffect/use");
+
+        Assert.Equal("LV2(2/4)", Play.Text("game/data/level"));
         Assert.Equal(0, Play.Find(List).transform.childCount);
         Play.NoErrors();
     }
