@@ -156,7 +156,7 @@ public class GuideTests
         {
             names.Add(t.GetComponentInChildren<TextMeshProUGUI>().text);
         }
-        Assert.Equal(19, names.Count);
+        Assert.Equal(49, names.Count);
         Assert.Contains("火球", names);
         Assert.Contains("充电器", names);
         Assert.DoesNotContain("能量核", names);

@@ -15,7 +15,7 @@ public class LaunchTests
         Assert.Equal("3", Play.Text("start/stepHigh"));
         Assert.Equal("7", Play.Text("start/endlessHigh"));
         Assert.True(Play.Home.homeBgm.isPlaying);
-        Assert.Equal(20, Tools.tools.huaiConfig.Count);
+        Assert.Equal(50, Tools.tools.huaiConfig.Count);
         Play.NoErrors();
     }
 }

@@ -83,8 +83,8 @@ public class RunTests
 
     // The run ends 4 steps into universe 3: a win on the last boss (map mode, at the highest step, 2) or a loss at 0 hull (endless).
     [Theory]
-    [InlineData(0, true, "win", "stepNumHigh", "start/stepHigh", 3, 345, 19)]
-    [InlineData(1, false, "loss", "endlessHigh", "start/endlessHigh", 3, 45, 18)]
+    [InlineData(0, true, "win", "stepNumHigh", "start/stepHigh", 3, 345, 49)]
+    [InlineData(1, false, "loss", "endlessHigh", "start/endlessHigh", 3, 45, 48)]
     public void EndOfRunGivesMeatSavesTheRecordAndGoesBackToTheStart(int mode, bool win, string result, string record, string recordText, int high, int meat, int book)
     {
         KnownRun.Continue(mode, () =>

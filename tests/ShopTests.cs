@@ -116,6 +116,26 @@ public class ShopTests
         Assert.Equal("LV6:30%/30%/30%/10%", lines[6]);
         Play.NoErrors();
     }
+
+    // A player holds at most 11 huai: held at three stars, 11 of the quality-3 huai a new player has unlocked
+    // leave one for the draw of a quality-3 slot (one in ten at LV6), which would otherwise never end.
+    [Fact]
+    public void TheDrawEndsForAPlayerHoldingEveryUnlockedHuaiOfAQualityButOneAtThreeStars()
+    {
+        Play.Start();
+        int[] unlocked = Tools.tools.huaiConfig.Values.Where(h => h.quality == 3 && h.unlock == 0).Select(h => h.id).ToArray();
+        int[] held = unlocked.Take(11).Select(id => id * 10 + 3).ToArray();
+        Assert.True(unlocked.Length > held.Length, "every unlocked quality-3 huai held: the draw never ends");
+        Run.Shop(("stepNumHigh", 0), ("planeHuai", Run.Slots(6, held[..6])), ("restHuai", Run.Slots(5, held[6..])));
+        Play.Game.changeExp(100);
+
+        int[] drawn = Enumerable.Range(0, 60).SelectMany(i => { Play.Game.initShop(true); return Play.Game.shopHuai[..3]; }).ToArray();
+
+        int[] quality3 = drawn.Where(id => Tools.tools.huaiConfig[id].quality == 3).ToArray();
+        Assert.NotEmpty(quality3);
+        Assert.All(quality3, id => Assert.DoesNotContain(id * 10 + 3, held));
+        Play.NoErrors();
+    }
 }
 
 public class ArrangeTests
