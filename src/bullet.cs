@@ -79,7 +79,8 @@ public class bullet : MonoBehaviour
             tag = "enemyBullet";
         }
         transform.eulerAngles = new Vector3(0, 0, angle);
-        if (canTrack&&gc.fightState)
+        canTrack = canTrack && gc.fightState && gc.enemyBossNow.Exists(e => e.fightState);
+        if (canTrack)
         {
             do
             {

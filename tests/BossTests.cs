@@ -99,6 +99,8 @@ public class BossTests
                 Assert.False(boss.gameObject.activeSelf);
                 Assert.Equal(max / 2, body.bloodNow);
                 Assert.True(body.wudiState);
+                // with no boss of enemyBossNow fighting, a homing bullet (huai effect 103) flies straight
+                Assert.False(gc.tools.getABullet("bullet1", true, 10, 0, 0, false, 0, true, gc.gameObject, 0).canTrack);
                 break;
             case 104:
                 boss.changeBlood(0, max);

@@ -122,8 +122,9 @@ public class FightTests
     [InlineData(2)]
     public void PiuSpendsAThirdOfTheManaBarForEachCost(int cost)
     {
+        // huai 35 (effect 16) alone adds the attack of the cannons beside it, which are empty;
         // huai 15 (effect 113) attached to the cannon beside it adds one to the cost
-        SavedRun.Fight(2, 12, cost == 1 ? new[] { 0 } : new[] { 15, 0, 0 }, () => ES3.Save("planeSide", new[] { new[] { 1, 0 }, null, null, null, null, null }, new ES3Settings()));
+        SavedRun.Fight(2, 12, cost == 1 ? new[] { 35 } : new[] { 15, 0, 0 }, () => ES3.Save("planeSide", new[] { new[] { 1, 0 }, null, null, null, null, null }, new ES3Settings()));
         Play.Click("game/enemyMessage/close");
         gameControl gc = Play.Game;
         Transform bullets = Play.Find("game/fight/selfBullets").transform;

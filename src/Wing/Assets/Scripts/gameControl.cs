@@ -1742,7 +1742,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         case 16:
                             for (int k = 0; k < cannonMap[pos].Length; k++)
                             {
-                                if (cannonMap[pos][k] != -1)
+                                if (cannonMap[pos][k] != -1 && planeHuai[cannonMap[pos][k]][0] != -1)
                                 {
                                     piuDamageExtra += (int)(fightPlane.getAttack(cannonMap[pos][k], -1) * effectFactor / 100f);
                                 }
