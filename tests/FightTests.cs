@@ -117,6 +117,25 @@ public class FightTests
         Play.NoErrors();
     }
 
+    [Fact]
+    public void APiuHandsOnHuaiThirtyTwosShareOfTheBossesMaxBlood()
+    {
+        // huai 32 (effect 2) at one star: each piu bullet also takes 5% of the boss's max blood
+        SavedRun.Fight(2, 12, new[] { 32 });
+        Play.Click("game/enemyMessage/close");
+        gameControl gc = Play.Game;
+        gc.changeMana(1, 999);
+        Play.Click("game/fight/piu");
+        Play.Wait(0.04f);
+        bullet piu = Play.Find("game/fight/selfBullets").transform.Cast<Transform>().First(b => b.name == "piuBullet" && b.gameObject.activeSelf).GetComponent<bullet>();
+        enemyControl boss = gc.enemyBossNow[0];
+        int before = boss.bloodNow;
+        piu.transform.position = boss.transform.position;
+        Play.Wait(0.04f);
+        Assert.Equal(piu.attack + boss.bloodMax * 5 / 100, before - boss.bloodNow);
+        Play.NoErrors();
+    }
+
     [Theory]
     [InlineData(1)]
     [InlineData(2)]

@@ -116,7 +116,7 @@ public class planeControl : MonoBehaviour
                 gc.tools.playAudio("piu", false, gc.sc.sfxVolume);
                 for (int i = 0; i < continueNum + 1; i++)
                 {
-                    StartCoroutine(shootMid(i, extraNum, extraRatio, lrExtraNum, doubleNum, dizzyTime, attackAddPiu, blockRatio));
+                    StartCoroutine(shootMid(i, extraNum, extraRatio, lrExtraNum, doubleNum, dizzyTime, attackAddPiu, blockRatio, scale, canCross, hpMaxDamage, canTrack));
                 }
             }
         }
@@ -187,7 +187,7 @@ public class planeControl : MonoBehaviour
         }
     }
 
-    IEnumerator shootMid(int i, int extraNum, float extraRatio, int lrExtraNum, int doubleNum, float dizzyTime, float attackAddPiu, float blockRatio)
+    IEnumerator shootMid(int i, int extraNum, float extraRatio, int lrExtraNum, int doubleNum, float dizzyTime, float attackAddPiu, float blockRatio, float scale, bool canCross, float hpMaxDamage, bool canTrack)
     {
         yield return new WaitForSeconds(0.2f * i);             //在此处执行间隔，而不要在加载时的循环中执行延时
         int pl = 0;
@@ -208,9 +208,10 @@ public class planeControl : MonoBehaviour
                 float newRotation = -lrExtraNum * disChange + j * disChange;
                 Vector2 position = new Vector2(transform.position.x + rowDis * (k - doubleNum / 2f) * Screen.width / 720 * Mathf.Cos(-newRotation / 180 * Mathf.PI),
                 transform.position.y - rowDis * (k - doubleNum / 2f) * Screen.width / 720 * Mathf.Sin(-newRotation / 180 * Mathf.PI));
-                bullet Bullet = gc.tools.getABullet("piuBullet", true, attack, 2000, newRotation, true, 0, false, gc.gameObject, dizzyTime, attackAddPiu);
+                bullet Bullet = gc.tools.getABullet("piuBullet", true, attack, 2000, newRotation, canCross, hpMaxDamage, canTrack, gc.gameObject, dizzyTime, attackAddPiu);
                 Bullet.transform.SetParent(gc.selfBulletFather);
                 Bullet.transform.position = position;
+                Bullet.transform.localScale = new Vector2(scale + 1, scale + 1);
                 if (blockRatio > 0)
                 {
                     Bullet.transform.Find("block").GetComponent<block>().initBlock(true, (int)(attack * blockRatio), gc);
