@@ -18,6 +18,11 @@ class Program
             {
                 continue;
             }
+            if ((w[0] == "wait" && w.Length < 2) || (w[0] == "drag" && w.Length < 4))
+            {
+                Console.WriteLine("bad command: " + line.Trim());
+                continue;
+            }
             GameObject target = w.Length > 1 ? World.Find(w[1]) : World.root;
             if (w[0] != "wait" && target == null)
             {

@@ -123,7 +123,7 @@ public class bullet : MonoBehaviour
             {
                 if (canTrack&&trackTarget.fightState&&gc.fightState)
                 {
-                    angle = ((Mathf.Atan2(transform.position.y - trackTarget.transform.position.y, transform.position.x - trackTarget.transform.position.x) / Mathf.PI) * 180.0f);
+                    angle = ((Mathf.Atan2(transform.position.y - trackTarget.transform.position.y, transform.position.x - trackTarget.transform.position.x) / Mathf.PI) * 180.0f) + 90.0f;
                     transform.eulerAngles = new Vector3(0, 0, angle);
                 }
                 else if(changeSideState&&flyTime<1&&father&&father.GetComponent<enemyControl>()&& Random.Range(0, 100) <= father.GetComponent<enemyControl>().bulletChangeSideRatio)

@@ -57,7 +57,8 @@ public class BossTests
             5 => boss.transform.Find("longBullet") != null,
             6 => boss.bloodNow > blood,
             7 => gc.extraGroup.childCount == 7,
-            8 => gc.enemyBossNow.Count == 2 && boss.transform.localScale.x == 0.5f,
+            // the clone takes the other half of the blood and the boss's speeds, not speeds raised again
+            8 => gc.enemyBossNow.Count == 2 && boss.transform.localScale.x == 0.5f && gc.enemyBossNow[1].bloodNow == boss.bloodNow && gc.enemyBossNow[1].atkSpeedRatio == boss.atkSpeedRatio,
             9 => gc.fightNode.transform.Find("allEffect").GetComponent<allDamage>().eventType == 2,
             10 => boss.hideState && boss.GetComponent<UnityEngine.UI.CanvasGroup>().alpha == 0,
             11 => gc.sleepState,
@@ -114,6 +115,7 @@ public class BossTests
             case 108:
                 Assert.Equal(3, gc.enemyBossNow.Count);
                 Assert.All(gc.enemyBossNow, e => Assert.Equal(600, e.bloodNow));
+                Assert.All(gc.enemyBossNow, e => Assert.Equal(boss.atkSpeedRatio, e.atkSpeedRatio));
                 gc.enemyBossNow[1].changeBlood(0, 600);
                 Assert.True(gc.fightState);
                 break;
@@ -135,6 +137,11 @@ public class BossTests
                 FightTests.Shoot(false, 10, gc.fightPlane.transform.position);
                 Assert.Equal(5000 - 10 - 250, gc.planeBloodNow);
                 Assert.Equal(max - 500 + 250, boss.bloodNow);
+                // a drain that takes the last blood ends the fight once: one reborn ad is offered
+                gc.changeBlood(1, 100 - gc.planeBloodNow);
+                FightTests.Shoot(false, 10, gc.fightPlane.transform.position);
+                Assert.Equal(0, gc.planeBloodNow);
+                Assert.Single(gc.tools.transform.Cast<Transform>(), t => t.Find("name")?.GetComponent<TMPro.TextMeshProUGUI>().text == gc.tools.getLocalString("deadAds"));
                 break;
             case 101:
                 boss.changeBlood(0, 500);

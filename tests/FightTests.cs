@@ -118,6 +118,20 @@ public class FightTests
     }
 
     [Fact]
+    public void AHomingBulletFliesAtTheBoss()
+    {
+        SavedRun.Fight(2, 12, new[] { 0 });
+        Play.Click("game/enemyMessage/close");
+        gameControl gc = Play.Game;
+        Transform boss = gc.bossPlane.transform;
+        bullet homing = gc.tools.getABullet("bullet1", true, 10, 600, 0, false, 0, true, gc.gameObject, 0);
+        homing.transform.position = boss.position - new Vector3(0, 300, 0);
+        Play.Wait(0.1f);
+        Assert.InRange(Vector3.Distance(homing.transform.position, boss.position), 0, 260);
+        Play.NoErrors();
+    }
+
+    [Fact]
     public void APiuHandsOnHuaiThirtyTwosShareOfTheBossesMaxBlood()
     {
         // huai 32 (effect 2) at one star: each piu bullet also takes 5% of the boss's max blood

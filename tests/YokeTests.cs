@@ -56,7 +56,7 @@ public class YokeTests
     [InlineData(new[] { 1, 1 }, -1, -1, new int[0], new int[0])]
     [InlineData(new[] { 1, 101 }, -1, -1, new[] { 100, 1 }, new int[0])]
     [InlineData(new[] { 1, 131 }, -1, -1, new int[0], new[] { 0, 1 })]
-    [InlineData(new[] { 1, 131 }, 0, 0, new int[0], new[] { 0, 2 })]
+    [InlineData(new[] { 1, 131 }, 0, 0, new int[0], new[] { 0, 1 })]
     public void CheckYokeGivesEachYokeItsLevel(int[] plane, int wing0, int wing1, int[] hand, int[] passive)
     {
         Run.Shop(("planeHuai", Run.Slots(6, plane)), ("wingPainting", new[] { wing0, wing1 }));

@@ -227,6 +227,8 @@ public class enemyControl : MonoBehaviour
                                 thisGo.GetComponent<enemyControl>().changeBlood(3, bloodMax);
                                 thisGo.GetComponent<enemyControl>().attackBase /= 3;
                                 thisGo.GetComponent<enemyControl>().attackSpeedBase *= 3;
+                                thisGo.GetComponent<enemyControl>().atkSpeedRatio = atkSpeedRatio;
+                                thisGo.GetComponent<enemyControl>().moveSpeedRatio = moveSpeedRatio;
                                 thisGo.GetComponent<enemyControl>().side = -1 + each * 2;
                             }
                             side = 0;
@@ -349,7 +351,7 @@ public class enemyControl : MonoBehaviour
                 {
                     gc.garbageGroup[a].transform.DOPause();
                 }
-                StartCoroutine(ir());
+                gc.StartCoroutine(ir());
                 IEnumerator ir()
                 {
                     yield return new WaitForSeconds(factor);
@@ -380,7 +382,7 @@ public class enemyControl : MonoBehaviour
             case 3:
                 gc.onDragState = false;
                 gc.cantControlState = true;
-                StartCoroutine(it());
+                gc.StartCoroutine(it());
                 var thisX = ((factor * Screen.width / 720) * (transform.position.x - gc.fightPlane.transform.position.x)) / Mathf.Sqrt((transform.position.x - gc.fightPlane.transform.position.x) * (transform.position.x - gc.fightPlane.transform.position.x) + (transform.position.y - gc.fightPlane.transform.position.y) * (transform.position.y - gc.fightPlane.transform.position.y));
                 var thisY = ((factor * Screen.width / 720) * (transform.position.y - gc.fightPlane.transform.position.y)) / Mathf.Sqrt((transform.position.x - gc.fightPlane.transform.position.x) * (transform.position.x - gc.fightPlane.transform.position.x) + (transform.position.y - gc.fightPlane.transform.position.y) * (transform.position.y - gc.fightPlane.transform.position.y));
                 gc.fightPlane.transform.DOMove(new Vector2(gc.fightPlane.transform.position.x + thisX, gc.fightPlane.transform.position.y + thisY), 0.2f);
@@ -422,7 +424,9 @@ public class enemyControl : MonoBehaviour
                 go.transform.SetParent(gc.bossGroup);
                 go.transform.position = transform.position;
                 go.GetComponent<enemyControl>().initEnemy(captainId, gc, true, true);
-                go.GetComponent<enemyControl>().changeBlood(2, bloodNow / 2);
+                go.GetComponent<enemyControl>().changeBlood(2, bloodNow);
+                go.GetComponent<enemyControl>().atkSpeedRatio = atkSpeedRatio;
+                go.GetComponent<enemyControl>().moveSpeedRatio = moveSpeedRatio;
                 go.GetComponent<enemyControl>().side = -side;
                 break;
             case 9:
@@ -452,7 +456,7 @@ public class enemyControl : MonoBehaviour
             case 11:
                 gc.sleepState = true;
                 gc.onDragState = false;
-                StartCoroutine(iv());
+                gc.StartCoroutine(iv());
                 IEnumerator iv()
                 {
                     yield return new WaitForSeconds(factor);

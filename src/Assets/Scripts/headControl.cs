@@ -393,6 +393,7 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
     public void chooseSide(int one)
     {
         gc.chooseSideNode.SetActive(true);
+        gc.chooseSideNode.GetComponent<Button>().onClick.RemoveAllListeners();
         gc.chooseSideNode.GetComponent<Button>().onClick.AddListener(delegate ()
         {
             gc.tools.playAudio("click", false, gc.sc.sfxVolume);

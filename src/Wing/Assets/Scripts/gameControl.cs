@@ -495,6 +495,11 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
             Destroy(child.gameObject);
         }
 
+        foreach (Transform child in garbageFather.transform)
+        {
+            Destroy(child.gameObject);
+        }
+
         //load data
         if (sc.haveSaveData != -1)
         {
@@ -542,6 +547,8 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
             saveStepNum = sc.stepNumNow;
 
             //set enemy boss pool
+            enemyBossHandPool = new List<int>();
+            enemyBossPassivePool = new List<int>();
             for (int i = 0; i < tools.enemyConfig.Count; i++)
             {
                 if(tools.enemyConfig[i].type == 0)
@@ -558,6 +565,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
             enemyBossPassivePool = Tools.RandomSortList(enemyBossPassivePool);
 
             //set event pool
+            eventPool = new List<int>();
             for (int i = 0; i < tools.eventConfig.Count; i++)
             {
                 eventPool.Add(i);
@@ -1608,7 +1616,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 }
             }
 
-            otherFather.transform.position = new Vector2(otherFather.transform.position.x,otherFather.transform.position.y - 2f);
+            otherFather.transform.position = new Vector2(otherFather.transform.position.x,otherFather.transform.position.y - 60f * Time.deltaTime);
         }
     }
 
@@ -2677,6 +2685,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
                     int ii = i;
                     EventTrigger et = yokeNode[i].GetComponent<EventTrigger>();
+                    et.triggers.Clear();
                     EventTrigger.Entry entry = new EventTrigger.Entry();
                     entry.eventID = EventTriggerType.PointerDown;
                     entry.callback.AddListener((data) => {
@@ -2774,14 +2783,6 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 int index = 0;
 
                 int num = yokeArray[i][1];
-
-                for(int j=0;j<2;j++)
-                {
-                    if (wingPainting[j] == yokeArray[i][0])
-                    {
-                        num++;
-                    }
-                }
 
                 while (num >= tools.yokeConfig[yokeArray[i][0]].yokeNum[index])
                 {
@@ -3235,8 +3236,11 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 if (ori != null && ori && ori.GetComponent<enemyControl>() && ori.GetComponent<enemyControl>().bulletSuckBlood > 0)
                 {
                     int rateNum = (int)(planeBloodMax * ori.GetComponent<enemyControl>().bulletSuckBlood);
-                    changeBlood(0, rateNum);
                     ori.GetComponent<enemyControl>().changeBlood(1, rateNum);
+                    if (planeBloodNow > 0)
+                    {
+                        return changeBlood(0, rateNum);
+                    }
                 }
                 if (planeBloodNow <= 0)
                 {

@@ -151,7 +151,7 @@ public class Tools : MonoBehaviour
             string[] tempStrArray = ori.Split(new string[] { key[i] }, StringSplitOptions.None);
             if (tempStrArray.Length > 1)
             {
-                ori = tempStrArray[0] + num[i] + tempStrArray[1];
+                ori = string.Join(num[i], tempStrArray);
             }
             else
             {
@@ -664,7 +664,7 @@ public class Tools : MonoBehaviour
     {
         manaBallPool = new List<GameObject>();
         manaBallLengthPool = new List<bool>();
-        var mygo = new GameObject();
+        GameObject mygo;
         bool first = false;
         for (int i = 0; i < 10; i++)
         {
