@@ -61,7 +61,7 @@ public class enemyControl : MonoBehaviour
     public bool dizzyState;
     public int attackBase;
     public float attackSpeedBase;
-    float schAttack, sch1;
+    float schAttack, bloodSch;
     int shotIndex;
     float schSkill;
     float schEgg;
@@ -143,7 +143,7 @@ public class enemyControl : MonoBehaviour
         bulletSuckBlood = 0;
         eggBloodRatio = 0;
         schAttack = 0;
-        sch1 = 0;
+        bloodSch = 0;
         shotIndex = 0;
         schSkill = 0;
         eggTime = 0;
@@ -289,10 +289,10 @@ public class enemyControl : MonoBehaviour
                     shotIndex = 0;
                 }
             }
-            sch1 += Time.deltaTime;
-            if (sch1 > 1)
+            bloodSch += Time.deltaTime;
+            if (bloodSch > 1)
             {
-                sch1 = 0;
+                bloodSch = 0;
                 changeBlood(0, (int)(bloodMax * gc.enemySchDamageRatio));
                 changeBlood(1, (int)(bloodMax * (schRecoverRatio + (isBoss ? gc.bossEnemyRecoverRatio : 0))));
             }
@@ -334,7 +334,7 @@ public class enemyControl : MonoBehaviour
     public void useSkill()
     {
         float factor = gc.tools.enemyConfig[captainId[0]].effect[1];
-        var ua = getAttack();
+        var attack = getAttack();
         showDialog(gc.tools.enemyConfig[captainId[0]].skillDialog);
         gc.shakeCamera(1, 10, 10);
         switch (gc.tools.enemyConfig[captainId[0]].effect[0])
@@ -351,8 +351,8 @@ public class enemyControl : MonoBehaviour
                 {
                     gc.garbageGroup[a].transform.DOPause();
                 }
-                gc.StartCoroutine(ir());
-                IEnumerator ir()
+                gc.StartCoroutine(endTimePause());
+                IEnumerator endTimePause()
                 {
                     yield return new WaitForSeconds(factor);
                     if (gc.fightState)
@@ -382,11 +382,11 @@ public class enemyControl : MonoBehaviour
             case 3:
                 gc.onDragState = false;
                 gc.cantControlState = true;
-                gc.StartCoroutine(it());
+                gc.StartCoroutine(endCantControl());
                 var thisX = ((factor * Screen.width / 720) * (transform.position.x - gc.fightPlane.transform.position.x)) / Mathf.Sqrt((transform.position.x - gc.fightPlane.transform.position.x) * (transform.position.x - gc.fightPlane.transform.position.x) + (transform.position.y - gc.fightPlane.transform.position.y) * (transform.position.y - gc.fightPlane.transform.position.y));
                 var thisY = ((factor * Screen.width / 720) * (transform.position.y - gc.fightPlane.transform.position.y)) / Mathf.Sqrt((transform.position.x - gc.fightPlane.transform.position.x) * (transform.position.x - gc.fightPlane.transform.position.x) + (transform.position.y - gc.fightPlane.transform.position.y) * (transform.position.y - gc.fightPlane.transform.position.y));
                 gc.fightPlane.transform.DOMove(new Vector2(gc.fightPlane.transform.position.x + thisX, gc.fightPlane.transform.position.y + thisY), 0.2f);
-                IEnumerator it()
+                IEnumerator endCantControl()
                 {
                     yield return new WaitForSeconds(0.2f);
                     if (gc.fightState)
@@ -397,11 +397,11 @@ public class enemyControl : MonoBehaviour
                 break;
             case 4:
                 var baseBullet = gc.tools.setAObject(gc.tools.loadPrefab("bullet/darkSlash"), gc.enemyBulletFather, new Vector2(0,0));
-                baseBullet.AddComponent<bullet>().initBullet("darkSlash", false, (int)(ua * factor / 100), 1500 * (1 - gc.enemyBulletFlySpeedRatio), 180, 0, gc, true, 0, false, gameObject);
+                baseBullet.AddComponent<bullet>().initBullet("darkSlash", false, (int)(attack * factor / 100), 1500 * (1 - gc.enemyBulletFlySpeedRatio), 180, 0, gc, true, 0, false, gameObject);
                 break;
             case 5:
                 var longBullet = gc.tools.setAObject(gc.tools.loadPrefab("bullet/longBullet"), transform, new Vector2(0, 0));
-                longBullet.GetComponent<longBullet>().initLongBullet(false, gc, (int)(ua * factor / 100), 1, gameObject);
+                longBullet.GetComponent<longBullet>().initLongBullet(false, gc, (int)(attack * factor / 100), 1, gameObject);
                 break;
             case 6:
                 changeBlood(1, (int)(bloodMax * factor / 100));
@@ -432,8 +432,8 @@ public class enemyControl : MonoBehaviour
             case 9:
                 var sheild = gc.tools.setAObject(gc.tools.loadPrefab("bullet/allEffect"), gc.fightNode.transform, new Vector2(0, 0));
                 sheild.GetComponent<allDamage>().initAllDamage(factor, gc, false, 2, gameObject);
-                StartCoroutine(iw());
-                IEnumerator iw()
+                StartCoroutine(destroyNextFrame());
+                IEnumerator destroyNextFrame()
                 {
                     yield return new WaitForFixedUpdate();
                     Destroy(sheild);
@@ -442,8 +442,8 @@ public class enemyControl : MonoBehaviour
             case 10:
                 hideState = true;
                 GetComponent<CanvasGroup>().alpha = 0;
-                StartCoroutine(iu());
-                IEnumerator iu()
+                StartCoroutine(endHide());
+                IEnumerator endHide()
                 {
                     yield return new WaitForSeconds(factor);
                     if (gc.fightState)
@@ -456,8 +456,8 @@ public class enemyControl : MonoBehaviour
             case 11:
                 gc.sleepState = true;
                 gc.onDragState = false;
-                gc.StartCoroutine(iv());
-                IEnumerator iv()
+                gc.StartCoroutine(endSleep());
+                IEnumerator endSleep()
                 {
                     yield return new WaitForSeconds(factor);
                     if (gc.fightState)
@@ -476,18 +476,18 @@ public class enemyControl : MonoBehaviour
 
     public void shotOnce(int pos)
     {
-        int ua = getAttack();
-        var type = "bullet3";
+        int attack = getAttack();
+        var key = "bullet3";
         if (!isBoss)
         {
-            type = "bullet4";
+            key = "bullet4";
         }
-        var u = gc.tools.getABullet(type, false, ua, 1000 * (1 - gc.enemyBulletFlySpeedRatio + (isBoss ? gc.bossEnemyBulletSpeedRatio : gc.commonEnemyBulletSpeedRatio)), aiCannon[shotIndex][pos].transform.eulerAngles.z, false, 0, false, gameObject, bulletDizzy);
-        u.transform.SetParent(gc.enemyBulletFather);
-        u.transform.position = aiCannon[shotIndex][pos].transform.position;
+        var bl = gc.tools.getABullet(key, false, attack, 1000 * (1 - gc.enemyBulletFlySpeedRatio + (isBoss ? gc.bossEnemyBulletSpeedRatio : gc.commonEnemyBulletSpeedRatio)), aiCannon[shotIndex][pos].transform.eulerAngles.z, false, 0, false, gameObject, bulletDizzy);
+        bl.transform.SetParent(gc.enemyBulletFather);
+        bl.transform.position = aiCannon[shotIndex][pos].transform.position;
         if (haveGiant)
         {
-            u.transform.localScale = new Vector2(2, 2);
+            bl.transform.localScale = new Vector2(2, 2);
         }
     }
 
@@ -551,7 +551,7 @@ public class enemyControl : MonoBehaviour
         if(bloodNow == 0)
         {
             fightState = false;
-            bool b1 = true;
+            bool fadeOut = true;
             if (isBoss)
             {
                 gc.tools.playAudio("bigBoom", false, gc.sc.sfxVolume);
@@ -577,20 +577,20 @@ public class enemyControl : MonoBehaviour
                         father.GetComponent<enemyControl>().eggBloodRatio = 0;
                         father.GetComponent<enemyControl>().changeBlood(2, 0);
                     }
-                    bool b = false;
+                    bool bossLeft = false;
                     for (int a = 0; a < gc.enemyBossNow.Count; a++)
                     {
                         if (gc.enemyBossNow[a].fightState)
                         {
-                            b = true;
+                            bossLeft = true;
                         }
                     }
-                    if (!b)
+                    if (!bossLeft)
                     {
                         gc.fightState = false;
                         if (gameObject.activeInHierarchy)
                         {
-                            StartCoroutine(fm(false));
+                            StartCoroutine(destroyAfterBoom(false));
                             if (gc.enemyTypeNow == 0 && gc.universeNum == 3)
                             {
                                 for (int a = 0; a < gc.sc.mission.Count; a++)
@@ -625,7 +625,7 @@ public class enemyControl : MonoBehaviour
                     {
                         if (gameObject.activeInHierarchy)
                         {
-                            StartCoroutine(fm(true));
+                            StartCoroutine(destroyAfterBoom(true));
                         }
                     }
                 }
@@ -655,11 +655,11 @@ public class enemyControl : MonoBehaviour
                         attackChangeRatio = gc.enemyBossNow[a].smallDieSummonRatio - 1;
                         rebornState = false;
                         GetComponent<CanvasGroup>().alpha = 0.5f;
-                        b1 = false;
+                        fadeOut = false;
                     }
                 }
             }
-            if (b1)
+            if (fadeOut)
             {
                 GetComponent<CanvasGroup>().DOFade(0, 0.5f);
             }
@@ -693,11 +693,11 @@ public class enemyControl : MonoBehaviour
         return attackSpeedBase / (atkSpeedRatio + (isBoss ? gc.bossEnemyAttackSpeedRatio : gc.commonEnemyAttackSpeedRatio));
     }
 
-    IEnumerator fm(bool hl)
+    IEnumerator destroyAfterBoom(bool bossLeft)
     {
         yield return new WaitForSeconds(1);
         Destroy(gameObject);
-        if (!hl)
+        if (!bossLeft)
         {
             if (gc.enemyTypeNow == 0 && gc.universeNum == 3 && gc.gameMode == 0)
             {
@@ -721,8 +721,8 @@ public class enemyControl : MonoBehaviour
         selfDialog.localScale = new Vector2(0, 0);
         selfDialogText.text = gc.tools.getLocalString(key);
         selfDialog.DOKill();
-        StartCoroutine(fn());
-        IEnumerator fn()
+        StartCoroutine(dialogAnim());
+        IEnumerator dialogAnim()
         {
             selfDialog.DOScale(new Vector2(1, 1), 0.2f);
             yield return new WaitForSeconds(1.2f);
@@ -733,8 +733,8 @@ public class enemyControl : MonoBehaviour
     public void setWudi(float time)
     {
         wudiState = true;
-        StartCoroutine(iy());
-        IEnumerator iy()
+        StartCoroutine(endWudi());
+        IEnumerator endWudi()
         {
             yield return new WaitForSeconds(time);
             wudiState = false;
