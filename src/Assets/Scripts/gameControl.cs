@@ -276,7 +276,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
     public Transform yokeMessageNode;
 
     public float commonEnemySch = 0f;
-    public float sch1 = 0f, timeSch = 0f;
+    public float manaSch = 0f, timeSch = 0f;
 
     [HideInInspector]
     public int manaNow = 0;
@@ -1038,7 +1038,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                     enemyTimePauseState = false;
                 }
                 skillSch[ind] = skillCd[ind];
-                float isBlockRatio = tools.yokeConfig[indId].effect[level];
+                float effectFactor = tools.yokeConfig[indId].effect[level];
 
                 float attackMaxNow = 0f;
 
@@ -1061,13 +1061,13 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 {
                     case 100:
                         //Good-bye
-                        skillEffectSch[0] += isBlockRatio;
+                        skillEffectSch[0] += effectFactor;
                         selfHideState = true;
                         fightPlane.transform.Find("mid").GetComponent<Image>().color = new Color(0f, 0f, 0f, 255f);
                         break;
                     case 101:
                         //Your illusion monster
-                        skillEffectSch[1] += isBlockRatio;
+                        skillEffectSch[1] += effectFactor;
 
                         selfTimePauseState = true;
 
@@ -1084,7 +1084,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                     case 102:
                         //Penalty Ray
                         skillEffectSch[2] += 5f;
-                        skillEffectFactor[2] = isBlockRatio / 100f;
+                        skillEffectFactor[2] = effectFactor / 100f;
 
                         int[] attack = new int[6];
 
@@ -1116,18 +1116,18 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                             canCross[maxAtkPos] = true;
                         }
 
-                        extraAttack[maxAtkPos] += isBlockRatio / 100f;
+                        extraAttack[maxAtkPos] += effectFactor / 100f;
                         break;
                     case 103:
                         //super-fast
-                        skillEffectSch[3] += (int)isBlockRatio;
+                        skillEffectSch[3] += (int)effectFactor;
                         skillEffectFactor[3] = 3f;
 
                         planeAttackSpeedChange += 3f;
                         break;
                     case 104:
                         //Dizzy bell
-                        for (int j = 0; j < (int)isBlockRatio; j++)
+                        for (int j = 0; j < (int)effectFactor; j++)
                         {
                             List<int> active = new List<int>();
 
@@ -1148,20 +1148,20 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                     case 105:
                         //Double eyes
                         skillEffectSch[5] += 5f;
-                        skillEffectFactor[5] = isBlockRatio;
+                        skillEffectFactor[5] = effectFactor;
 
                         for (int j = 0; j < 6; j++)
                         {
                             if (planeHuai[j][0] != -1)
                             {
-                                doubleNum[j] += (int)isBlockRatio;
+                                doubleNum[j] += (int)effectFactor;
                             }
                         }
                         break;
                     case 106:
                         //big bullet
-                        GameObject gt106bullet = tools.setAObject(tools.loadPrefab("bullet/longBullet"), fightPlane.transform, new Vector2(0f, 20f));
-                        gt106bullet.GetComponent<longBullet>().initLongBullet(true, this, (int)(attackMaxNow*isBlockRatio / 100f),0.2f,this.gameObject);
+                        GameObject bigBullet = tools.setAObject(tools.loadPrefab("bullet/longBullet"), fightPlane.transform, new Vector2(0f, 20f));
+                        bigBullet.GetComponent<longBullet>().initLongBullet(true, this, (int)(attackMaxNow*effectFactor / 100f),0.2f,this.gameObject);
                         break;
                     case 107:
                         //boom
@@ -1179,7 +1179,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         break;
                     case 109:
                         //he
-                        shotAHe((int)(attackMaxNow * isBlockRatio / 100f), 1f);
+                        shotAHe((int)(attackMaxNow * effectFactor / 100f), 1f);
                         break;
                 }
 
@@ -1312,10 +1312,10 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
     {
         GameObject go = tools.setAObject(tools.loadPrefab("bullet/allEffect"), fightNode.transform, new Vector2(0f, 0f));
         go.GetComponent<allDamage>().initAllDamage(damage, this,true,0, gameObject);
-        StartCoroutine(ienum(go));
+        StartCoroutine(destroyNextFrame(go));
     }
 
-    IEnumerator ienum(GameObject go)
+    IEnumerator destroyNextFrame(GameObject go)
     {
         yield return new WaitForFixedUpdate();
         Destroy(go);
@@ -1492,8 +1492,8 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 {
                     garbagePlant.GetComponent<RectTransform>().anchoredPosition = new Vector2(Random.Range(-400, 400), 1200f);
                     garbagePlant.transform.localRotation = Quaternion.Euler(0f, 0f, Random.Range(0, 360));
-                    float ss = Random.Range(50, 100) / 100f;
-                    garbagePlant.transform.localScale = new Vector2(ss, ss);
+                    float scale = Random.Range(50, 100) / 100f;
+                    garbagePlant.transform.localScale = new Vector2(scale, scale);
                     garbagePlant.transform.DOKill();
                     garbagePlant.transform.DOLocalMoveY(-1201f, 15);
                 }
@@ -1507,8 +1507,8 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         garbageSch[i] = 0f;
                         garbageGroup[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(Random.Range(-400, 400), 1200f);
                         garbageGroup[i].transform.localRotation = Quaternion.Euler(0f, 0f, Random.Range(0, 360));
-                        float ss = Random.Range(30, 80) / 100f;
-                        garbageGroup[i].transform.localScale = new Vector2(ss, ss);
+                        float scale = Random.Range(30, 80) / 100f;
+                        garbageGroup[i].transform.localScale = new Vector2(scale, scale);
                         garbageGroup[i].transform.DOKill();
                         garbageGroup[i].transform.DOLocalMoveY(-1201f, 15);
                     }
@@ -1519,11 +1519,11 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
             {
                 if(manaSchRecover>0)
                 {
-                    sch1 += Time.deltaTime;
+                    manaSch += Time.deltaTime;
 
-                    if(sch1>1)
+                    if(manaSch>1)
                     {
-                        sch1 = 0f;
+                        manaSch = 0f;
                         changeMana(1, (int)(manaSchRecover * manaMax));
                     }
                 }
@@ -2625,18 +2625,18 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
         {
             if(wingPainting[i]!=-1)
             {
-                bool exitOdd = false;
+                bool exist = false;
 
                 for (int j=0;j<colorYoke.Count;j++)
                 {
                     if(wingPainting[i]== colorYoke[j][0])
                     {
-                        exitOdd = true;
+                        exist = true;
                         colorYoke[j][1]++;
                     }
                 }
 
-                if(!exitOdd)
+                if(!exist)
                 {
                     colorYoke.Add(new int[] { wingPainting[i], 1 });
                 }
@@ -2645,17 +2645,17 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
         void next(bool color,GameObject[] yokeNode,List<int[]> yokeArray)
         {
-            int ss = 0;
+            int nodeCount = 0;
             if (yokeNode.Length == 0)
             {
-                ss = yokeNode.Length;
+                nodeCount = yokeNode.Length;
             }
             else
             {
-                ss = 12;
+                nodeCount = 12;
             }
 
-            for (int i = 0; i < ss; i++)
+            for (int i = 0; i < nodeCount; i++)
             {
                 if (i < yokeArray.Count)
                 {
@@ -2710,14 +2710,14 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         yokeMessageNode.Find("name").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.yokeConfig[yokeArray[ii][0]].name, null, null);
 
                         string numData = Tools.tools.getYokeDes(yokeArray[ii][0], level, false)[0];
-                        string attackData = Tools.tools.getYokeDes(yokeArray[ii][0], level, false)[1];
-                        string fontData = Tools.tools.getYokeDes(yokeArray[ii][0], level, false)[2];
+                        string effectData = Tools.tools.getYokeDes(yokeArray[ii][0], level, false)[1];
+                        string cdData = Tools.tools.getYokeDes(yokeArray[ii][0], level, false)[2];
 
                         yokeMessageNode.Find("num").GetComponent<Text>().text = numData;
 
                         yokeMessageNode.Find("have").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString("haveYokeNum", new string[] { "{0}" }, new string[] { yokeArray[ii][1].ToString() });
 
-                        yokeMessageNode.Find("des").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.yokeConfig[yokeArray[ii][0]].des, new string[] { "{0}", "{1}" }, new string[] { attackData, fontData });
+                        yokeMessageNode.Find("des").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.yokeConfig[yokeArray[ii][0]].des, new string[] { "{0}", "{1}" }, new string[] { effectData, cdData });
                     });
                     et.triggers.Add(entry);
 
@@ -2729,26 +2729,26 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                     });
                     et2.triggers.Add(entry2);
 
-                    int ss2 = 0;
+                    int markerIndex = 0;
 
                     foreach (Transform child in yokeNode[i].transform.Find(yokeName))
                     {
-                        if (ss2< tools.yokeConfig[yokeArray[i][0]].yokeNum[1])
+                        if (markerIndex< tools.yokeConfig[yokeArray[i][0]].yokeNum[1])
                         {
-                           yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (ss2 + 1)).gameObject.SetActive(true);
+                           yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (markerIndex + 1)).gameObject.SetActive(true);
 
-                            yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (ss2 + 1)).GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.3f);
+                            yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (markerIndex + 1)).GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.3f);
 
-                            if (ss2 < yokeArray[i][1])
+                            if (markerIndex < yokeArray[i][1])
                             {
-                                yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (ss2 + 1)).GetComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
+                                yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (markerIndex + 1)).GetComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
                             }
                         }
                         else
                         {
-                            yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (ss2 + 1)).gameObject.SetActive(false);
+                            yokeNode[i].transform.Find(yokeName + "/" + yokeName + "_" + (markerIndex + 1)).gameObject.SetActive(false);
                         }
-                        ss2 ++;
+                        markerIndex ++;
                     }
 
                     if (color)
@@ -2854,7 +2854,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
         {
             shopNode[i].SetActive(true);
 
-            huaiMeta thc = new huaiMeta();
+            huaiMeta huai = new huaiMeta();
 
             int order = 0;
 
@@ -2885,10 +2885,10 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
                 do
                 {
-                    thc = tools.huaiConfig[Random.Range(0, tools.huaiConfig.Count)];
-                } while (thc.quality != quality || sc.stepNumHigh<thc.unlock || is3Star(thc.id));
+                    huai = tools.huaiConfig[Random.Range(0, tools.huaiConfig.Count)];
+                } while (huai.quality != quality || sc.stepNumHigh<huai.unlock || is3Star(huai.id));
 
-                id = thc.id;
+                id = huai.id;
             }
 
             if (i == 3)
@@ -3791,7 +3791,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         break;
                     case 6:
                         //take
-                        bool okok = false;
+                        bool isMoved = false;
 
                         List<int> canTake = new List<int>();
 
@@ -3809,35 +3809,35 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                             break;
                         }
 
-                        int ss = canTake[Random.Range(0, canTake.Count)];
+                        int shopIndex = canTake[Random.Range(0, canTake.Count)];
 
                         for (int j = 0; j < 5; j++)
                         {
                             if (restHuai[j][0] == -1)
                             {
-                                okok = true;
-                                shopNode[ss].SetActive(false);
-                                shopPriceNode[ss].SetActive(false);
-                                shopHuaiName[ss].gameObject.SetActive(false);
-                                restNode[j].GetComponent<headControl>().initHead(shopHuai[ss], 1, 1, j, this);
+                                isMoved = true;
+                                shopNode[shopIndex].SetActive(false);
+                                shopPriceNode[shopIndex].SetActive(false);
+                                shopHuaiName[shopIndex].gameObject.SetActive(false);
+                                restNode[j].GetComponent<headControl>().initHead(shopHuai[shopIndex], 1, 1, j, this);
                                 renewPRData();
-                                combineHuai(shopHuai[ss], 1);
+                                combineHuai(shopHuai[shopIndex], 1);
                                 changeTicket(0, 6);
-                                shopHuai[ss] = -1;
+                                shopHuai[shopIndex] = -1;
                                 changeShopMatch();
                                 break;
                             }
                         }
 
-                        if (!okok)
+                        if (!isMoved)
                         {
-                            if (combineHuai(shopHuai[ss], 1, shopNode[ss]))
+                            if (combineHuai(shopHuai[shopIndex], 1, shopNode[shopIndex]))
                             {
-                                shopNode[ss].SetActive(false);
-                                shopPriceNode[ss].SetActive(false);
-                                shopHuaiName[ss].gameObject.SetActive(false);
+                                shopNode[shopIndex].SetActive(false);
+                                shopPriceNode[shopIndex].SetActive(false);
+                                shopHuaiName[shopIndex].gameObject.SetActive(false);
                                 changeTicket(0, 6);
-                                shopHuai[ss] = -1;
+                                shopHuai[shopIndex] = -1;
                                 changeShopMatch();
                             }
                             else
@@ -3848,15 +3848,15 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                         break;
                     case 7:
                         //rare
-                        bool okok2 = false;
+                        bool isAdded = false;
 
                         for (int k = 0; k < 5; k++)
                         {
                             if (restHuai[k][0] == -1)
                             {
-                                okok2 = true;
+                                isAdded = true;
 
-                                huaiMeta thc = new huaiMeta();
+                                huaiMeta huai = new huaiMeta();
                                 int quality = 0;
 
                                 int randomId = Random.Range(0, 100);
@@ -3876,18 +3876,18 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
                                 do
                                 {
-                                    thc = tools.huaiConfig[Random.Range(0, tools.huaiConfig.Count)];
-                                } while (thc.quality != quality);
+                                    huai = tools.huaiConfig[Random.Range(0, tools.huaiConfig.Count)];
+                                } while (huai.quality != quality);
 
-                                restNode[k].GetComponent<headControl>().initHead(thc.id, 1, 1, k, this);
+                                restNode[k].GetComponent<headControl>().initHead(huai.id, 1, 1, k, this);
                                 renewPRData();
-                                combineHuai(thc.id, 1);
+                                combineHuai(huai.id, 1);
                                 changeTicket(0, 7);
                                 break;
                             }
                         }
 
-                        if (!okok2)
+                        if (!isAdded)
                         {
                             tools.showSmallTips("noEmpty");
                         }
@@ -4007,18 +4007,18 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 }
                 break;
             case 1:
-                bool exitOdd = false;
+                bool exist = false;
                 for(int i=0;i<ticket.Count;i++)
                 {
                     if(ticket[i][0]==id)
                     {
                         ticket[i][1]++;
-                        exitOdd = true;
+                        exist = true;
                         break;
                     }
                 }
 
-                if(!exitOdd)
+                if(!exist)
                 {
                     ticket.Add(new int[] { id,1 });
                 }
@@ -4340,19 +4340,19 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
             Destroy(child.gameObject);
         }
 
-        GameObject tt =  tools.setAObject(tools.loadPrefab("enemy/boss" + planeId), enemyMessageNode.transform.Find("bossPos"), new Vector2(0, 0));
-        tt.GetComponent<Collider2D>().enabled = false;
-        tt.GetComponent<enemyControl>().enabled = false;
-        tt.name = "boss";
+        GameObject bossNode =  tools.setAObject(tools.loadPrefab("enemy/boss" + planeId), enemyMessageNode.transform.Find("bossPos"), new Vector2(0, 0));
+        bossNode.GetComponent<Collider2D>().enabled = false;
+        bossNode.GetComponent<enemyControl>().enabled = false;
+        bossNode.name = "boss";
 
         if(captainId!=null)
         {
             for (int i = 0; i < captainId.Length; i++)
             {
-                GameObject tt2 = tools.setAObject(tools.loadPrefab("captainMessage"), enemyMessageNode.transform.Find("captain"), new Vector2(0, 0));
-                tt2.transform.position = enemyMessageNode.transform.Find("captainMessage" + (i + 1)).position;
-                tt2.transform.Find("name").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.enemyConfig[captainId[i]].enemyName, null, null);
-                tt2.transform.Find("des").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.enemyConfig[captainId[i]].enemyDes, new string[] { "{0}", "{1}" }, new string[] { tools.enemyConfig[captainId[i]].effect[1].ToString(), tools.enemyConfig[captainId[i]].skillCD .ToString()});
+                GameObject captainNode = tools.setAObject(tools.loadPrefab("captainMessage"), enemyMessageNode.transform.Find("captain"), new Vector2(0, 0));
+                captainNode.transform.position = enemyMessageNode.transform.Find("captainMessage" + (i + 1)).position;
+                captainNode.transform.Find("name").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.enemyConfig[captainId[i]].enemyName, null, null);
+                captainNode.transform.Find("des").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(tools.enemyConfig[captainId[i]].enemyDes, new string[] { "{0}", "{1}" }, new string[] { tools.enemyConfig[captainId[i]].effect[1].ToString(), tools.enemyConfig[captainId[i]].skillCD .ToString()});
             }
         }
 
@@ -4410,19 +4410,19 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
     public void getWingEffect(int type,bool show)
     {
-        bool exitOdd = false;
+        bool exist = false;
 
         for (int i=0;i< wingEffect.Count; i++)
         {
             if(type== wingEffect[i][0])
             {
-                exitOdd = true;
+                exist = true;
                 wingEffect[i][1]++;
                 break;
             }
         }
 
-        if(!exitOdd)
+        if(!exist)
         {
             wingEffect.Add(new int[] { type, 1 });
         }
@@ -4466,13 +4466,13 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
     internal static List<int[]> ticketReward(int id,int num)
     {
         List<int[]> array = new List<int[]>();
-        int[] tto = new int[num + 1];
-        tto[0] = 2;
-        for (int j = 1; j < tto.Length; j++)
+        int[] reward = new int[num + 1];
+        reward[0] = 2;
+        for (int j = 1; j < reward.Length; j++)
         {
-            tto[j] = id;
+            reward[j] = id;
         }
-        array.Add(tto);
+        array.Add(reward);
         return array;
     }
 
