@@ -313,9 +313,9 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
                 next(gc.restDierNode[i], false, i);
             if (gc.tools.isInArea(transform, gc.garbageNode))
             {
-                int t = gc.tools.huaiConfig[id].quality + 1 + (level - 1) * 2;
+                int price = gc.tools.huaiConfig[id].quality + 1 + (level - 1) * 2;
                 initHead(-1, type, -1, index, gc);
-                gc.changeCoin(1, t);
+                gc.changeCoin(1, price);
             }
             gc.renewPRData();
             gc.checkYoke();
@@ -390,7 +390,7 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
         if (type != 5)
             transform.position = oldPos;
     }
-    public void chooseSide(int one)
+    public void chooseSide(int attachNum)
     {
         gc.chooseSideNode.SetActive(true);
         gc.chooseSideNode.GetComponent<Button>().onClick.RemoveAllListeners();
@@ -401,7 +401,7 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
         });
         for (int i = 0; i < gc.chooseSideButton.Length; i++)
         {
-            if (one == 1 && (i / 6 == 0 || i / 6 == 2))
+            if (attachNum == 1 && (i / 6 == 0 || i / 6 == 2))
             {
                 gc.chooseSideButton[i].SetActive(false);
             }
@@ -409,7 +409,7 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
                 gc.chooseSideButton[i].SetActive(true);
             for (int j = 0; j < 6; j++)
                 gc.chooseSideButton[i].transform.Find("sidepoint" + j).gameObject.SetActive(false);
-            if (one == 1)
+            if (attachNum == 1)
             {
                 if (i / 6 == 1)
                     gc.chooseSideButton[i].transform.Find("sidepoint" + (i - 6)).gameObject.SetActive(true);
@@ -445,7 +445,7 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
             gc.chooseSideButton[i].GetComponent<Button>().onClick.AddListener(delegate ()
             {
                 gc.tools.playAudio("click", false, gc.sc.sfxVolume);
-                if (one == 1)
+                if (attachNum == 1)
                 {
                     changeThisSide(new int[] { ind - 6 });
                     for (int j = 0; j < 6; j++)
@@ -536,10 +536,10 @@ public class headControl : MonoBehaviour, IDragHandler, IPointerDownHandler, IPo
         gc.huaiMessageNode.Find("des").GetComponent<TextMeshProUGUI>().text = Tools.tools.getLocalString(gc.tools.huaiConfig[id].huaiDes, new string[] { "{0}" }, new string[] { (ds[0] + gc.tools.huaiConfig[id].effect[1] + ds[1] + gc.tools.huaiConfig[id].effect[2] + ds[2] + gc.tools.huaiConfig[id].effect[3] + ds[3]) });
 
         //羁绊描述
-        string level1 = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[0], level2 = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[1], level3 = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[2];
-        string color_level1 = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].color, 0, true)[0], color_level2 = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].color, 0, true)[1];
+        string faceNum = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[0], faceEffect = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[1], faceCd = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].face, 0, true)[2];
+        string colorNum = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].color, 0, true)[0], colorEffect = Tools.tools.getYokeDes(gc.tools.huaiConfig[id].color, 0, true)[1];
 
-        gc.huaiMessageNode.Find("faceDes").GetComponent<TextMeshProUGUI>().text = "<b>" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].face].name) + "(" + level1 + ")</b>:" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].face].des, new string[] { "{0}", "{1}" }, new string[] { level2, level3 });
-        gc.huaiMessageNode.Find("colorDes").GetComponent<TextMeshProUGUI>().text = "<b>" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].color].name) + "(" + color_level1 + ")</b>:" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].color].des, new string[] { "{0}" }, new string[] { color_level2 });
+        gc.huaiMessageNode.Find("faceDes").GetComponent<TextMeshProUGUI>().text = "<b>" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].face].name) + "(" + faceNum + ")</b>:" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].face].des, new string[] { "{0}", "{1}" }, new string[] { faceEffect, faceCd });
+        gc.huaiMessageNode.Find("colorDes").GetComponent<TextMeshProUGUI>().text = "<b>" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].color].name) + "(" + colorNum + ")</b>:" + Tools.tools.getLocalString(gc.tools.yokeConfig[gc.tools.huaiConfig[id].color].des, new string[] { "{0}" }, new string[] { colorEffect });
     }
 }

@@ -74,12 +74,12 @@ public class planeControl : MonoBehaviour
                 if(qianrenSch>1)
                 {
                     qianrenSch = 0;
-                    int h = 0;
+                    int damage = 0;
                     for (int i = 0; i < gc.enemyBossNow.Count; i++)
                     {
-                        h += gc.enemyBossNow[i].qianrenDamage;
+                        damage += gc.enemyBossNow[i].qianrenDamage;
                     }
-                    gc.changeBlood(0, h);
+                    gc.changeBlood(0, damage);
                 }
             }
         }
@@ -190,15 +190,15 @@ public class planeControl : MonoBehaviour
     IEnumerator shootMid(int i, int extraNum, float extraRatio, int lrExtraNum, int doubleNum, float dizzyTime, float attackAddPiu, float blockRatio, float scale, bool canCross, float hpMaxDamage, bool canTrack)
     {
         yield return new WaitForSeconds(0.2f * i);             //在此处执行间隔，而不要在加载时的循环中执行延时
-        int pl = 0;
+        int attackSum = 0;
         for (int k = 0; k < 6; k++)
         {
             if (gc.planeHuai[k][0] != -1)
             {
-                pl += getAttack(k);
+                attackSum += getAttack(k);
             }
         }
-        int attack = (int)((pl * 3 + extraNum) * (1 + extraRatio));
+        int attack = (int)((attackSum * 3 + extraNum) * (1 + extraRatio));
         for (int j = 0; j < lrExtraNum * 2 + 1; j++)
         {
             for (int k = 0; k < doubleNum + 1; k++)
