@@ -48,7 +48,7 @@ public class block : MonoBehaviour
         {
             blood = 0;
         }
-        bloodBar.transform.localScale = new Vector3((float)blood / (float)bloodMax, 1, 1);
+        bloodBar.transform.localScale = new Vector3((float)blood / bloodMax, 1, 1);
         if (blood == 0)
         {
             activeState = false;

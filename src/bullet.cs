@@ -187,7 +187,7 @@ public class bullet : MonoBehaviour
                     }
                     if(attackAddPiu > 0)
                     {
-                        gc.changeMana(1,(int)(attackAddPiu * 999));
+                        gc.changeMana(1,(int)(attackAddPiu * gc.manaMax));
                         gc.tools.playAudio("energy",false,gc.sc.sfxVolume);
                     }
                 }

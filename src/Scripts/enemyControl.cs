@@ -664,7 +664,7 @@ public class enemyControl : MonoBehaviour
                 GetComponent<CanvasGroup>().DOFade(0, 0.5f);
             }
         }
-        bloodBar.fillAmount = (float)bloodNow / (float)bloodMax;
+        bloodBar.fillAmount = (float)bloodNow / bloodMax;
     }
 
     private void OnTriggerEnter2D(Collider2D other)

@@ -753,7 +753,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
         title.text = Tools.tools.getLocalString("title", new string[1] { "{0}" }, new string[1] { universeNum.ToString() });
 
-        bloodFBar.fillAmount = (float)planeBloodNow / (float)planeBloodMax;
+        bloodFBar.fillAmount = (float)planeBloodNow / planeBloodMax;
         bloodFText.text = planeBloodNow + "/" + planeBloodMax;
 
         bossAttackBase = 10;
@@ -823,7 +823,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
         {
             fightPlane.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -500f);
             manaNow = 0;
-            manaFillImage.fillAmount = (float)manaNow / (float)manaMax;
+            manaFillImage.fillAmount = (float)manaNow / manaMax;
             fightWingFather.position = fightPlane.transform.position;
             dataMessageNode.SetActive(false);
 
@@ -1237,7 +1237,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 planeAttackSpeedChange += effectFactor / 100f;
                 break;
             case 112:
-                changeMana(1, (int)(999 * effectFactor / 100f));
+                changeMana(1, (int)(manaMax * effectFactor / 100f));
                 tools.playAudio("energy", false, sc.sfxVolume);
                 break;
         }
@@ -1649,7 +1649,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
                 break;
         }
 
-        manaFillImage.fillAmount = (float)manaNow / (float)manaMax;
+        manaFillImage.fillAmount = (float)manaNow / manaMax;
 
         return back;
     }
@@ -1996,7 +1996,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
 
         //create position message
 
-        int[] cengDataHadle = new int[10];
+        int[] cengDataHadle = new int[cengNum];
         mapPlanePosition = 0;
 
         for (int i = 0; i < cengNum; i++)
@@ -3273,7 +3273,7 @@ public class gameControl : MonoBehaviour,IDragHandler, IPointerDownHandler
         }
 
         bloodFText.text = planeBloodNow + "/" + planeBloodMax;
-        bloodFBar.fillAmount = (float)planeBloodNow / (float)planeBloodMax;
+        bloodFBar.fillAmount = (float)planeBloodNow / planeBloodMax;
 
         if (planeBloodNow == 0)
         {
